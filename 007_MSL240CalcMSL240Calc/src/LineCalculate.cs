@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Windows;
 using MSL240Calc.MSL240Calc;
-using MSL240Calc.MSL240Calc.Properties;
+using MSL240Calc.Properties;
 
 namespace MSL240Calc.MSL240Calc
 {
@@ -142,7 +142,7 @@ namespace MSL240Calc.MSL240Calc
 
             sb.Append(panel.Name);
             sb.Append(Environment.NewLine);
-            sb.Append(Resources.TavConductorResistance);
+            sb.Append(Resources.TabConductorResistance);
             sb.Append(Environment.NewLine);
             sb.Append(wireParam.Resistance);
             sb.Append(Environment.NewLine);

@@ -4,7 +4,7 @@ using System.IO;
 using System.Xml;
 using System.Threading;
 using System.Globalization;
-using MSL240Calc.MSL240Calc.Properties;
+using MSL240Calc.Properties;
 
 namespace MSL240Calc.MSL240Calc {
     /// <summary>

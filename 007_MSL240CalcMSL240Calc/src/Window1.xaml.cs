@@ -473,6 +473,8 @@ namespace MSL240Calc.MSL240Calc
                 CalculateResult cr = Calculate();
                 cr.WriteDataToXML(ref doc);
 
+                // The folder does not exist on a first save.
+                Directory.CreateDirectory(Path.GetDirectoryName(fileAppData));
                 doc.Save(fileAppData);
             }
             catch (Exception ex)
@@ -548,7 +550,7 @@ namespace MSL240Calc.MSL240Calc
 
             // Check box defaults come from the device's AlarmLimited and AlarmStatus flags.
             IsDeviceAlarmCheckBox.IsChecked = d.AlarmLimited;
-            IsDeviceActivatedCheckBox.IsChecked = d.AlarmStatus;
+            IsDeviceActivatedCheckBox.IsChecked = (bool)d.AlarmStatus;
         }
 
         private void TabloStatusBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
