@@ -113,8 +113,8 @@ namespace ServerCore.Threads.Common
             var log = LogManager.GetLogger(ToString());
             try
             {
-                // Gives Exec up to 10 seconds to notice Terminated and return.
-                thread.Join(TimeSpan.FromSeconds(10));
+                // Gives Exec up to 10 seconds to notice Terminated and return, else aborts it.
+                if (!thread.Join(TimeSpan.FromSeconds(10))) { throw new TimeoutException(); }
                 log.Debug("Поток завершен.");
             }
             catch (Exception)
