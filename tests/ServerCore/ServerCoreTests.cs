@@ -192,6 +192,7 @@ namespace Tests.ServerCore
             Assert.True(first.Disposed);
             Assert.False(second.Disposed);
             Assert.Same(second, BackupServerManager.Instance.GetServerCallback());
+            BackupServerManager.Instance.RegisterServerCallback(null);
         }
     }
 }
