@@ -12,6 +12,24 @@ if [ ${#need[@]} -gt 0 ]; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
 fi
 
+# Firebird 3 (Debian) on 127.0.0.1:3050 with SYSDBA/masterkey for the database parts and the backup service.
+# No systemd here: fbguard is started directly, only when no server answers yet.
+if ! command -v fbguard >/dev/null && [ ! -x /usr/sbin/fbguard ]; then
+  echo "firebird3.0-server shared/firebird/sysdba_password/first_install password masterkey" | debconf-set-selections
+  echo "firebird3.0-server shared/firebird/sysdba_password/new_password password masterkey" | debconf-set-selections
+  apt-get update -qq
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq firebird3.0-server firebird3.0-utils >/dev/null
+fi
+if ! pgrep -x firebird >/dev/null; then
+  mkdir -p /run/firebird3.0 && chown firebird: /run/firebird3.0
+  su -s /bin/sh firebird -c "/usr/sbin/fbguard -daemon -forever"
+  for _ in $(seq 20); do (exec 3<>/dev/tcp/127.0.0.1/3050) 2>/dev/null && break; sleep 0.5; done
+fi
+if ! gsec -user SYSDBA -password masterkey -display SYSDBA >/dev/null 2>&1; then
+  # the package set a random password: make it masterkey
+  (. /etc/firebird/3.0/SYSDBA.password && gsec -user SYSDBA -password "$ISC_PASSWORD" -modify SYSDBA -pw masterkey)
+fi
+
 export MONO_IOMAP=all
 dotnet build AlarmSystem.sln -nologo -v q
 xvfb-run -a dotnet test tests/Tests.csproj --no-build -nologo --logger "console;verbosity=normal"
