@@ -225,6 +225,37 @@ namespace ConfigurationBackup
       return true;
     }
 
+    /// <summary>
+    /// Wire form for the service link: the XML of config.conf, not encrypted.
+    /// </summary>
+    public string ToXml()
+    {
+      var document = new XmlDocument();
+      PrepareForSaving(document);
+      return document.OuterXml;
+    }
+
+    /// <summary>
+    /// Builds a configuration from its wire form without reading config.conf; the plans keep the
+    /// server and path they carry.
+    /// </summary>
+    public static Configuration FromXml(string hostName, string databasePath, string xml)
+    {
+      var config = new Configuration { HostName = hostName, DatabasePath = databasePath };
+      var document = new XmlDocument();
+      document.LoadXml(xml);
+      config.Password = document.DocumentElement?.GetAttribute("password");
+      foreach (XmlNode backupNode in document.GetElementsByTagName("backup"))
+      {
+        config.backups.Add(new BackupPlan(backupNode));
+      }
+      return config;
+    }
+
+    private Configuration()
+    {
+    }
+
     public IEnumerator<BackupPlan> GetEnumerator()
     {
       return backups.GetEnumerator();
