@@ -11,6 +11,7 @@ using Xunit;
 namespace Tests.ServerCore
 {
     // 008: threads, the administrator's routing and multi-step commands.
+    [Collection("BackupServerManager")]
     public class ServerCoreTests
     {
         private sealed class WorkerContext : CustomContext
