@@ -70,7 +70,7 @@ namespace Tests.BackupService
 
             client.ForceBackup("integral");
             Assert.True(pushed.TryTake(out received, wait));
-            Assert.Equal(ConfigurationBackup.CommonBackup.BackupResult.Success, received.GetPlan("integral").LastBackupResult);
+            Assert.Equal(global::ConfigurationBackup.CommonBackup.BackupResult.Success, received.GetPlan("integral").LastBackupResult);
             var backup = Assert.Single(client.GetBackupList(dir));
             Assert.Equal("integral", backup.BackupName);
             Assert.True(File.Exists(backup.FullPath));
@@ -100,7 +100,7 @@ namespace Tests.BackupService
             host.Clock = () => monday.AddHours(2);
             Assert.True(pushed.TryTake(out var received, wait));
             Assert.Equal(monday.AddHours(2), received.GetPlan("integral").LastBackup);
-            Assert.Equal(ConfigurationBackup.CommonBackup.BackupResult.Success, received.GetPlan("integral").LastBackupResult);
+            Assert.Equal(global::ConfigurationBackup.CommonBackup.BackupResult.Success, received.GetPlan("integral").LastBackupResult);
             Assert.False(pushed.TryTake(out _, TimeSpan.FromSeconds(2)));
             Assert.Single(Directory.GetFiles(dir, "integral *.FBK"));
         }
