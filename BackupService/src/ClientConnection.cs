@@ -38,6 +38,8 @@ namespace BackupService
             new Thread(Serve) { IsBackground = true, Name = "ClientConnection" }.Start();
         }
 
+        public bool Closed => disposed;
+
         private void Serve()
         {
             try

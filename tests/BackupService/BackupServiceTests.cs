@@ -77,8 +77,11 @@ namespace Tests.BackupService
 
             var restored = new BlockingCollection<SockData.BackupResult>();
             client.OnRestoreFinished += (sender, result) => restored.Add(result);
-            client.RestoreBackup(new RestoreOrder(NewPlan(RestoredPath), backup.FullPath));
+            client.RestoreBackup(new RestoreOrder(NewPlan(RestoredPath), backup.FullPath + ".missing"));
             Assert.True(restored.TryTake(out var restoreResult, wait));
+            Assert.True(restoreResult.Error);
+            client.RestoreBackup(new RestoreOrder(NewPlan(RestoredPath), backup.FullPath));
+            Assert.True(restored.TryTake(out restoreResult, wait));
             Assert.False(restoreResult.Error);
             Assert.Equal(42, ReadValue(RestoredPath));
         }
@@ -105,12 +108,12 @@ namespace Tests.BackupService
             Assert.Single(Directory.GetFiles(dir, "integral *.FBK"));
         }
 
-        private static string ConnectionString(string path)
+        internal static string ConnectionString(string path)
         {
             return new FbConnectionStringBuilder { DataSource = "127.0.0.1", Database = path, UserID = "SYSDBA", Password = "masterkey" }.ToString();
         }
 
-        private static void CreateDatabase(string path)
+        internal static void CreateDatabase(string path)
         {
             FbConnection.CreateDatabase(ConnectionString(path));
             using (var connection = new FbConnection(ConnectionString(path)))
@@ -122,7 +125,7 @@ namespace Tests.BackupService
             FbConnection.ClearAllPools();
         }
 
-        private static int ReadValue(string path)
+        internal static int ReadValue(string path)
         {
             using (var connection = new FbConnection(ConnectionString(path)))
             {

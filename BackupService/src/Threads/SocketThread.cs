@@ -53,6 +53,7 @@ namespace BackupService.Threads
                 {
                     var client = listener.AcceptTcpClient();
                     Log.Info("Подключение клиента " + client.Client.RemoteEndPoint);
+                    connections.RemoveAll(connection => connection.Closed);
                     connections.Add(new ClientConnection(this, host, client));
                 }
                 Thread.Sleep(sleepInterval);

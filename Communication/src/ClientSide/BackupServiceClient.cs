@@ -115,6 +115,10 @@ namespace Communication.Common.ClientSide
                     throw new TimeoutException("Служба обслуживания не ответила на " + method);
                 }
             }
+            catch (AggregateException ex)
+            {
+                throw new IOException("Нет связи со службой обслуживания", ex.InnerException);
+            }
             finally
             {
                 lock (pending)
