@@ -20,10 +20,11 @@ if ! command -v fbguard >/dev/null && [ ! -x /usr/sbin/fbguard ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq firebird3.0-server firebird3.0-utils >/dev/null
 fi
-if ! pgrep -x firebird >/dev/null; then
+fb_up() { (exec 3<>/dev/tcp/127.0.0.1/3050) 2>/dev/null; }
+if ! fb_up; then
   mkdir -p /run/firebird3.0 && chown firebird: /run/firebird3.0
   su -s /bin/sh firebird -c "/usr/sbin/fbguard -daemon -forever"
-  for _ in $(seq 20); do (exec 3<>/dev/tcp/127.0.0.1/3050) 2>/dev/null && break; sleep 0.5; done
+  for _ in $(seq 20); do fb_up && break; sleep 0.5; done
 fi
 if ! gsec -user SYSDBA -password masterkey -display SYSDBA >/dev/null 2>&1; then
   # the package set a random password: make it masterkey
