@@ -1,0 +1,9 @@
+using System;
+
+namespace Core.Adapters
+{
+    public class AdapterStateEventArgs : EventArgs
+    {
+        public string ConnectionPort { get; set; }
+    }
+}
