@@ -1,0 +1,9 @@
+namespace Core.Common {
+  /// <summary>
+  /// Виды программ комплекса.
+  /// </summary>
+  public enum ApplicationType {
+    Integral,
+    BackupMaintenance,
+  }
+}

@@ -1,0 +1,53 @@
+using System.Collections.Concurrent;
+using System.Configuration;
+using System.Reflection;
+using log4net;
+
+namespace Telvanor.Configuration {
+  /// <summary>
+  /// Настройки программы: параметры из раздела appSettings ее файла настроек (Имя.exe.config).
+  /// </summary>
+  public class Configuration {
+    private static readonly ILog log = LogManager.GetLogger( MethodBase.GetCurrentMethod()?.DeclaringType );
+
+    private readonly ConcurrentDictionary<string, string> parameters = new ConcurrentDictionary<string, string>();
+
+    /// <summary>
+    /// Настройки текущей программы.
+    /// </summary>
+    public static Configuration Instance { get; } = new Configuration();
+
+    private Configuration() {
+      try {
+        var settings = ConfigurationManager.AppSettings;
+        foreach ( string key in settings.AllKeys ) {
+          parameters[ key ] = settings[ key ];
+        }
+      } catch ( ConfigurationErrorsException ex ) {
+        log.Error( "Ошибка чтения файла настроек.", ex );
+      }
+
+      SystemConfiguration = new SystemConfiguration( this );
+    }
+
+    /// <summary>
+    /// Системные настройки.
+    /// </summary>
+    public ISystemConfiguration SystemConfiguration { get; }
+
+    /// <summary>
+    /// Значение параметра или null, если он не задан.
+    /// </summary>
+    public string GetParameter( string name ) {
+      return parameters.TryGetValue( name, out var value ) ? value : null;
+    }
+
+    /// <summary>
+    /// Задает параметр на время работы программы (для программ, получающих настройку не из файла,
+    /// например адрес сервера, запущенного ими на свободном порту).
+    /// </summary>
+    public void SetParameter( string name, string value ) {
+      parameters[ name ] = value;
+    }
+  }
+}
