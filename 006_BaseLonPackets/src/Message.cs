@@ -112,7 +112,7 @@ namespace BaseLonPackets
             }
             catch (Exception)
             {
-                log.DebugFormat("Ошибка разбора сообщения: {0}", data.ArrayToString());
+                log.DebugFormat("Ошибка разбора сообщения: {0}", array.ArrayToString());
                 this.data = null;
             }
         }

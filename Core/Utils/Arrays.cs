@@ -8,7 +8,7 @@ namespace Core.Utils {
     /// <summary>
     /// Шестнадцатеричная запись массива для лога, например "D9 05 06".
     /// </summary>
-    public static string ArrayToString( byte[] array ) {
+    public static string ArrayToString( this byte[] array ) {
       if ( array == null ) {
         return "null";
       }
@@ -17,6 +17,26 @@ namespace Core.Utils {
       for ( var i = 0; i < array.Length; i++ ) {
         if ( i > 0 ) {
           sb.Append( ' ' );
+        }
+
+        sb.Append( array[ i ].ToString( "X2" ) );
+      }
+
+      return sb.ToString();
+    }
+
+    /// <summary>
+    /// Шестнадцатеричная запись массива с разделителем sep, например "D90506" или "D9 05 06".
+    /// </summary>
+    public static string ToHexString( this byte[] array, string sep = "" ) {
+      if ( array == null ) {
+        return "null";
+      }
+
+      var sb = new StringBuilder( array.Length * ( 2 + sep.Length ) );
+      for ( var i = 0; i < array.Length; i++ ) {
+        if ( i > 0 ) {
+          sb.Append( sep );
         }
 
         sb.Append( array[ i ].ToString( "X2" ) );
