@@ -3,7 +3,7 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace BaseAdapter {
+namespace Core.Adapters {
   /// <summary>
   /// Разбор URI адаптера вида
   /// <c>lon://[пароль@]имя-или-ip[:порт]/[?ip=адрес[:порт]&amp;usb=устройство&amp;sn=серийный-номер&amp;tunnel=id&amp;scheme=usb]</c>.

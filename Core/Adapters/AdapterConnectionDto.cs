@@ -1,4 +1,4 @@
-namespace BaseAdapter {
+namespace Core.Adapters {
   /// <summary>
   /// Параметры подключения адаптера, разобранные из его URI (см. <see cref="AdapterUrlConverter"/>).
   /// </summary>
