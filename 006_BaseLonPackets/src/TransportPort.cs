@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using BaseAdapterTransport.Core.Transport;
+using BaseLonPackets.Packets;
+using Core.Adapters;
+using Core.SApi;
+using Core.Utils;
+using log4net;
+
+namespace BaseLonPackets
+{
+    /// <summary>
+    /// The adapter port over the channel that 002's TransportChannelFactory builds for an adapter
+    /// name or URI. Every frame gets exactly one answer: a packet's GetData() bytes go out as
+    /// [D9][n][CommandType][n bytes][XOR], the adapter answers [D9][n][CommandType | 0x80][n bytes][XOR]
+    /// (bit 7 clear: the adapter refused the frame). Frames that arrived from the bus unasked, such
+    /// as service-pin messages, wait in the adapter until a GetPacket frame fetches them.
+    /// </summary>
+    public class TransportPort : IPsAPI
+    {
+        private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod()?.DeclaringType);
+
+        private const byte FrameStart = 0xD9;
+        private const int DefaultTimeout = 3000;
+
+        private readonly object sync = new object();
+        private readonly CancellationTokenSource cancel = new CancellationTokenSource();
+        private readonly ITransportHolder holder;
+
+        public TransportPort(string name, AdapterDescription description)
+        {
+            holder = new TransportChannelFactory(cancel).CreateTransportChannel(name, description, out _);
+        }
+
+        public bool Open()
+        {
+            return holder.Open(cancel.Token);
+        }
+
+        public bool IsOpen => holder.IsOpen;
+
+        public void Close()
+        {
+            holder.Close();
+        }
+
+        public void CancelIo()
+        {
+            holder.CancelIo();
+        }
+
+        /// <summary>
+        /// A network channel has no native handle.
+        /// </summary>
+        public IntPtr HPort => IntPtr.Zero;
+
+        /// <summary>
+        /// The channels 002 builds carry the adapter's encrypted mode whenever they are open.
+        /// </summary>
+        public bool EncryptionMode => holder.IsOpen;
+
+        public ICollection<ErrorDescription> OpenErrors => holder.OpenErrors;
+
+        public byte[] ReadRAM(int offset, int size, byte type)
+        {
+            return Exchange(new Read(size, offset, MemType.AdapterRAM).GetData(), DefaultTimeout);
+        }
+
+        public byte[] SendQueryAndGetReply(byte[] array)
+        {
+            return Exchange(array, DefaultTimeout);
+        }
+
+        public byte[] ReadFromRS(byte[] array)
+        {
+            return Exchange(array, DefaultTimeout);
+        }
+
+        public bool Write(byte[] array)
+        {
+            return Write(array, DefaultTimeout);
+        }
+
+        public bool Write(byte[] array, int timeout)
+        {
+            return Exchange(array, timeout) != null;
+        }
+
+        public byte[] Read()
+        {
+            var frame = Exchange(new[] { (byte)CommandType.GetPacket }, DefaultTimeout);
+            return frame == null || frame.Length == 0 ? null : frame;
+        }
+
+        public void ClearBuff()
+        {
+            // The adapter's queue is short; the bound only guards against a peer that never empties.
+            for (var i = 0; i < 256 && Read() != null; i++)
+            {
+            }
+        }
+
+        public byte[] ReadNID()
+        {
+            return Read();
+        }
+
+        /// <summary>
+        /// Sends one frame and returns the payload of its answer, or null when the link failed or
+        /// the adapter refused the frame.
+        /// </summary>
+        private byte[] Exchange(byte[] data, int timeout)
+        {
+            if (data == null || data.Length == 0)
+                return null;
+            var frame = new byte[data.Length + 3];
+            frame[0] = FrameStart;
+            frame[1] = (byte)(data.Length - 1);
+            Array.Copy(data, 0, frame, 2, data.Length);
+            frame[frame.Length - 1] = Xor(frame, frame.Length - 1);
+            lock (sync)
+            {
+                if (!holder.IsOpen || !holder.Write(frame, timeout))
+                    return null;
+                var answer = holder.Read(timeout);
+                if (answer == null || answer.Length < 4 || answer[0] != FrameStart || answer[1] != answer.Length - 4 ||
+                    answer[answer.Length - 1] != Xor(answer, answer.Length - 1))
+                {
+                    Log.ErrorFormat("Неверный ответ адаптера: {0}", answer.ArrayToString());
+                    return null;
+                }
+                if ((answer[2] & 0x80) == 0 || (answer[2] & 0x7F) != data[0])
+                {
+                    Log.DebugFormat("Адаптер отклонил {0}: {1}", data.ArrayToString(), answer.ArrayToString());
+                    return null;
+                }
+                var payload = new byte[answer[1]];
+                Array.Copy(answer, 3, payload, 0, payload.Length);
+                return payload;
+            }
+        }
+
+        private static byte Xor(byte[] frame, int count)
+        {
+            byte x = 0;
+            for (var i = 0; i < count; i++)
+                x ^= frame[i];
+            return x;
+        }
+    }
+}
