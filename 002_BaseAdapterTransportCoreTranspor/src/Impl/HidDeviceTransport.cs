@@ -269,10 +269,12 @@ namespace BaseAdapterTransport.Core.Transport.Impl
 			{
 				hidStream.ReadTimeout = timeout <= 0 ? defaultReadTimeout : timeout;
 				var swatch = new Stopwatch().Do(stopwatch => stopwatch.Start());
+				// Taken once: CancelIo swaps in a new source and cancels the one this read started with.
+				var cancelToken = TokenSource.Token;
 
 				do
 				{
-					if(TokenSource.IsCancellationRequested)
+					if(cancelToken.IsCancellationRequested)
 						return null;
 
 					var answer = hidStream.Read();

@@ -203,7 +203,9 @@ namespace BaseAdapterTransport.Core.Transport.Impl {
     public void Close() {
       Check.RequireNotNull( uri );
 
-      if ( client != null && IsConnected() ) {
+      // IsConnected is not asked here: after an idle timeout it is already false, and the socket
+      // must still be closed.
+      if ( client != null ) {
         try {
           if ( client.Connected ) {
             log.Debug( ChannelIdent + ": Закрытие канала связи…" );
