@@ -15,7 +15,7 @@ namespace BaseLonPackets
     /// The adapter port over the channel that 002's TransportChannelFactory builds for an adapter
     /// name or URI. Every frame gets exactly one answer: a packet's GetData() bytes go out as
     /// [D9][n][CommandType][n bytes][XOR], the adapter answers [D9][n][CommandType | 0x80][n bytes][XOR]
-    /// (bit 7 clear: the adapter refused the frame). Frames that arrived from the bus unasked, such
+    /// (bit 7 clear: the adapter refused the frame; bit 6 set: its encrypted mode is on). Frames that arrived from the bus unasked, such
     /// as service-pin messages, wait in the adapter until a GetPacket frame fetches them.
     /// </summary>
     public class TransportPort : IPsAPI
@@ -28,6 +28,7 @@ namespace BaseLonPackets
         private readonly object sync = new object();
         private readonly CancellationTokenSource cancel = new CancellationTokenSource();
         private readonly ITransportHolder holder;
+        private volatile bool encryptionMode;
 
         public TransportPort(string name, AdapterDescription description)
         {
@@ -57,9 +58,9 @@ namespace BaseLonPackets
         public IntPtr HPort => IntPtr.Zero;
 
         /// <summary>
-        /// The channels 002 builds carry the adapter's encrypted mode whenever they are open.
+        /// The adapter's encrypted mode, as its last answer reported it.
         /// </summary>
-        public bool EncryptionMode => holder.IsOpen;
+        public bool EncryptionMode => encryptionMode;
 
         public ICollection<ErrorDescription> OpenErrors => holder.OpenErrors;
 
@@ -131,7 +132,8 @@ namespace BaseLonPackets
                     Log.ErrorFormat("Неверный ответ адаптера: {0}", answer.ArrayToString());
                     return null;
                 }
-                if ((answer[2] & 0x80) == 0 || (answer[2] & 0x7F) != data[0])
+                encryptionMode = (answer[2] & 0x40) != 0;
+                if ((answer[2] & 0x80) == 0 || (answer[2] & 0x3F) != data[0])
                 {
                     Log.DebugFormat("Адаптер отклонил {0}: {1}", data.ArrayToString(), answer.ArrayToString());
                     return null;
