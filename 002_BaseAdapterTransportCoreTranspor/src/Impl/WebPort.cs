@@ -205,7 +205,7 @@ namespace BaseAdapterTransport.Core.Transport.Impl {
 
       // IsConnected is not asked here: after an idle timeout it is already false, and the socket
       // must still be closed.
-      if ( client != null ) {
+      if ( client?.Client != null ) {
         try {
           if ( client.Connected ) {
             log.Debug( ChannelIdent + ": Закрытие канала связи…" );
