@@ -60,6 +60,8 @@ namespace Tests.BaseLonPackets
             ["UpdateAddress 3"] = () => new UpdateAddress(Node(), 3, false, false),
             ["SetCommand ACKN"] = () => new SetCommand(Node(), 0x25, new byte[] { 1 }, false),
             ["SetCommand group"] = () => new SetCommand(Node(), 3, new byte[] { 1 }, false),
+            ["LeaveDomain"] = () => new LeaveDomain(Node(), 1, false),
+            ["ChecksumRecalculate"] = () => new ChecksumRecalculate(Node(), 1),
             ["MemSet"] = () => new MemSet(Node(), 0x0102, 3, 0xFF, false),
             ["Tunnel Read"] = () => new TunnelSetCommand(Node(), Node(), Node(),
                 new Read(Node(), 2, 0x10, MemType.MainIntRAM, false), false),
@@ -93,6 +95,8 @@ namespace Tests.BaseLonPackets
         [InlineData("UpdateAddress 3", "03 66 03 05 07 03 00 00 53 09 00")]
         [InlineData("SetCommand ACKN", "03 25 00 05 07 01")]
         [InlineData("SetCommand group", "03 03 13 05 80 01")]
+        [InlineData("LeaveDomain", "03 64 03 05 07 01")]
+        [InlineData("ChecksumRecalculate", "03 6F 03 05 07 01")]
         [InlineData("MemSet", "03 2E 03 05 07 00 01 02 00 03 FF")]
         [InlineData("Tunnel Read", "03 1F 03 05 07 05 07 09 00 00 10 01")]
         public void PacketFrame(string packet, string frame)
@@ -114,6 +118,8 @@ namespace Tests.BaseLonPackets
         [InlineData("SetNodeMode 3", "80 2C", true)]
         [InlineData("UpdateAddress 1", "80 26 00 05 07", true)]
         [InlineData("UpdateAddress 1", "80 06 00 05 07", false)]
+        [InlineData("LeaveDomain", "80 24 00 05 07", true)]
+        [InlineData("LeaveDomain", "80 04 00 05 07", false)]
         [InlineData("local ReadNid", "00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00", true)]
         [InlineData("local ReadNid", "00 00", false)]
         [InlineData("Tunnel Read", "80 09 00 05 07 00 00 10 01 AA BB", true)]

@@ -104,6 +104,20 @@ namespace Tests.BaseLonPackets
         }
 
         [Fact]
+        public void DeviceInAnotherDomainMovesTheAdapterThere()
+        {
+            Open();
+            first.Configure(new byte[] { 0x22 }, 2, 5);
+            var address = new ComAddress(new byte[] { 0x22 }, 1, 2, 5);
+
+            Assert.NotNull(adapter.Read(address, 1, 0, AdapterMemoryOperations.MainIntRAM));
+
+            Assert.Equal(0x22, emulator.Domain(0)[0]);
+            Assert.Equal(0x22, adapter.GetAddress().DomenID[0]);
+            Assert.Equal(126, adapter.GetAddress().NodeAddres);
+        }
+
+        [Fact]
         public void AcknowledgedCommandWritesAndRequestReadsBack()
         {
             Open();
