@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using BaseAdapterTransport.Core.Transport;
+using BaseAdapterTransport.Core.Transport.Impl;
 using BaseLonPackets.Packets;
 using Core.Adapters;
 using Core.SApi;
@@ -13,10 +14,14 @@ namespace BaseLonPackets
 {
     /// <summary>
     /// The adapter port over the channel that 002's TransportChannelFactory builds for an adapter
-    /// name or URI. Every frame gets exactly one answer: a packet's GetData() bytes go out as
-    /// [D9][n][CommandType][n bytes][XOR], the adapter answers [D9][n][CommandType | 0x80][n bytes][XOR]
-    /// (bit 7 clear: the adapter refused the frame; bit 6 set: its encrypted mode is on). Frames that arrived from the bus unasked, such
-    /// as service-pin messages, wait in the adapter until a GetPacket frame fetches them.
+    /// name or URI. Every frame gets exactly one answer. On the "webi" channel a packet's GetData()
+    /// bytes go out as [D9][n][CommandType][n bytes][XOR] and the adapter answers
+    /// [D9][n][CommandType | 0x80][n bytes][XOR], as in CryptoWebPort's handshake. On the USB
+    /// channels (HID, the USB scheme over IP, the cloud) they go out as the HID report
+    /// [0][0x80 | n + 1][CommandType][n bytes] and come back as [0][0x80 | n + 1][CommandType | 0x80][n bytes],
+    /// as in CryptoUsb's handshake. In the answer bit 7 clear means the adapter refused the frame,
+    /// bit 6 set that its encrypted mode is on. Frames that arrived from the bus unasked, such as
+    /// service-pin messages, wait in the adapter until a GetPacket frame fetches them.
     /// </summary>
     public class TransportPort : IPsAPI
     {
@@ -28,12 +33,26 @@ namespace BaseLonPackets
         private readonly object sync = new object();
         private readonly CancellationTokenSource cancel = new CancellationTokenSource();
         private readonly ITransportHolder holder;
+        private readonly bool usbSchemeOverIp;
         private volatile bool encryptionMode;
 
         public TransportPort(string name, AdapterDescription description)
         {
             holder = new TransportChannelFactory(cancel).CreateTransportChannel(name, description, out _);
+            try
+            {
+                usbSchemeOverIp = new AdapterUrlConverter(new Uri(name)).ConnectionParams.ForceUsbScheme;
+            }
+            catch (Exception)
+            {
+                // An old-style USB name: the factory opened it as a HID device.
+            }
         }
+
+        /// <summary>
+        /// The channel in use is the "webi" one: IP without the USB scheme.
+        /// </summary>
+        private bool IsWebi => !usbSchemeOverIp && holder.ChannelIdent.StartsWith(WebPort.ID + ":");
 
         public bool Open()
         {
@@ -116,18 +135,33 @@ namespace BaseLonPackets
         {
             if (data == null || data.Length == 0)
                 return null;
-            var frame = new byte[data.Length + 3];
-            frame[0] = FrameStart;
-            frame[1] = (byte)(data.Length - 1);
-            Array.Copy(data, 0, frame, 2, data.Length);
-            frame[frame.Length - 1] = Xor(frame, frame.Length - 1);
             lock (sync)
             {
+                var webi = IsWebi;
+                var frame = new byte[data.Length + (webi ? 3 : 2)];
+                Array.Copy(data, 0, frame, 2, data.Length);
+                if (webi)
+                {
+                    frame[0] = FrameStart;
+                    frame[1] = (byte)(data.Length - 1);
+                    frame[frame.Length - 1] = Xor(frame, frame.Length - 1);
+                }
+                else
+                {
+                    frame[1] = (byte)(0x80 | data.Length);
+                }
                 if (!holder.IsOpen || !holder.Write(frame, timeout))
                     return null;
                 var answer = holder.Read(timeout);
-                if (answer == null || answer.Length < 4 || answer[0] != FrameStart || answer[1] != answer.Length - 4 ||
-                    answer[answer.Length - 1] != Xor(answer, answer.Length - 1))
+                int count;
+                if (answer == null || answer.Length < 3)
+                    count = -1;
+                else if (webi)
+                    count = answer[0] == FrameStart && answer[1] == answer.Length - 4 &&
+                            answer[answer.Length - 1] == Xor(answer, answer.Length - 1) ? answer[1] : -1;
+                else
+                    count = answer[0] == 0 && (answer[1] & 0x80) != 0 && (answer[1] & 0x7F) + 1 <= answer.Length ? (answer[1] & 0x7F) - 1 : -1;
+                if (count < 0)
                 {
                     Log.ErrorFormat("Неверный ответ адаптера: {0}", answer.ArrayToString());
                     return null;
@@ -138,7 +172,7 @@ namespace BaseLonPackets
                     Log.DebugFormat("Адаптер отклонил {0}: {1}", data.ArrayToString(), answer.ArrayToString());
                     return null;
                 }
-                var payload = new byte[answer[1]];
+                var payload = new byte[count];
                 Array.Copy(answer, 3, payload, 0, payload.Length);
                 return payload;
             }

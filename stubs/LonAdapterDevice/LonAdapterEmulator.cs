@@ -1,6 +1,7 @@
 // Stand-in for the LON bus adapter device with a few LON devices on its bus. The adapter answers
-// each frame [D9][n][command type][n bytes][XOR] with [D9][n][type | 0x80][n bytes][XOR]; bit 6 of
-// the type byte tells that its encrypted mode is on. It keeps its RAM (type and version at 0, the
+// each "webi" frame [D9][n][command type][n bytes][XOR] with [D9][n][type | 0x80][n bytes][XOR], and
+// each USB-scheme frame [0x80 | n + 1][command type][n bytes] with [0x80 | n + 1][type | 0x80][n bytes];
+// bit 6 of the type byte tells that its encrypted mode is on. It keeps its RAM (type and version at 0, the
 // S2 key at 0x4FE0, its identity block at 0xF000), configuration, domain and address tables and
 // status counters, passes network packets to the devices, and queues the devices' service-pin
 // messages until the client fetches them (type 4).
@@ -60,20 +61,32 @@ namespace LonAdapterDevice
 
         protected override void OnFrame(DeviceSession session, byte[] frame)
         {
-            if (frame.Length < 4 || frame[0] != 0xD9 || frame[1] != frame.Length - 4 ||
-                frame[frame.Length - 1] != SessionCipher.Xor(frame, frame.Length - 1))
+            var usb = session.UsbScheme;
+            if (usb ? frame.Length < 2 || frame[0] != (0x80 | (frame.Length - 1))
+                    : frame.Length < 4 || frame[0] != 0xD9 || frame[1] != frame.Length - 4 ||
+                      frame[frame.Length - 1] != SessionCipher.Xor(frame, frame.Length - 1))
                 return;
-            var type = frame[2];
-            var body = frame.Skip(3).Take(frame[1]).ToArray();
+            var start = usb ? 1 : 2;
+            var type = frame[start];
+            var body = frame.Skip(start + 1).Take(usb ? frame.Length - 2 : frame[1]).ToArray();
             byte[] answer;
             lock (sync)
                 answer = Execute(type, body);
-            var reply = new byte[(answer?.Length ?? 0) + 4];
-            reply[0] = 0xD9;
-            reply[1] = (byte)(reply.Length - 4);
-            reply[2] = (byte)(type | (answer != null ? 0x80 : 0) | (CryptoActive ? 0x40 : 0));
-            answer?.CopyTo(reply, 3);
-            reply[reply.Length - 1] = SessionCipher.Xor(reply, reply.Length - 1);
+            var length = answer?.Length ?? 0;
+            var reply = new byte[length + (usb ? 2 : 4)];
+            if (usb)
+            {
+                reply[0] = (byte)(0x80 | (length + 1));
+            }
+            else
+            {
+                reply[0] = 0xD9;
+                reply[1] = (byte)length;
+            }
+            reply[start] = (byte)(type | (answer != null ? 0x80 : 0) | (CryptoActive ? 0x40 : 0));
+            answer?.CopyTo(reply, start + 1);
+            if (!usb)
+                reply[reply.Length - 1] = SessionCipher.Xor(reply, reply.Length - 1);
             session.Send(reply);
         }
 

@@ -90,10 +90,12 @@ namespace Tests.BaseLonPackets
             Assert.Equal(0xFE, emulator.Domain(0)[7]);
         }
 
-        [Fact]
-        public void WriteAndReadDeviceMemory()
+        [Theory]
+        [InlineData("lon://secret@127.0.0.1:{0}/")]
+        [InlineData("lon://secret@panel/?ip=127.0.0.1:{0}&scheme=usb")]
+        public void WriteAndReadDeviceMemory(string uri)
         {
-            Open();
+            adapter.Open(string.Format(uri, emulator.Port));
 
             Assert.True(adapter.Write(At(5), new byte[] { 1, 2, 3 }, 3, 0x0120, AdapterMemoryOperations.MainExtRAM));
 
