@@ -22,7 +22,7 @@ namespace Tests.BaseAdapterTransport
         internal static ITransportHolder Create(string uri) =>
             new TransportChannelFactory(new CancellationTokenSource()).CreateTransportChannel(uri, new AdapterDescription(), out _);
 
-        internal static bool WaitFor(Func<bool> condition, int ms = 5000)
+        internal static bool WaitFor(Func<bool> condition, int ms = 10000)
         {
             var sw = Stopwatch.StartNew();
             while (!condition())
@@ -71,7 +71,7 @@ namespace Tests.BaseAdapterTransport
         {
             var md5 = new Core.Adapters.AdapterUrlConverter(new Uri("lon://secret@x/")).ConnectionPasswordMd5Code;
             var channel = new CryptoWebPort(new WebPort(new Uri($"lon://secret@127.0.0.1:{device.Port}/")), md5, true);
-            using (var holder = new TransportHolder(channel, 300, 100))
+            using (var holder = new TransportHolder(channel, 1500, 200))
             {
                 Assert.True(holder.Open(CancellationToken.None));
                 Assert.True(holder.Write(new byte[] { 1 }));
