@@ -59,6 +59,8 @@ namespace Tests.BaseAdapterTransport
 
         public List<byte[]> Output { get; } = new List<byte[]>();
 
+        public int Reads;
+
         public override int ReadTimeout { get; set; }
 
         public override int WriteTimeout { get; set; }
@@ -70,6 +72,7 @@ namespace Tests.BaseAdapterTransport
         // Like HidSharp: waits up to ReadTimeout for a report, else throws TimeoutException.
         public override int Read(byte[] buffer, int offset, int count)
         {
+            Interlocked.Increment(ref Reads);
             if (!Input.TryTake(out var report, ReadTimeout))
                 throw new TimeoutException();
             Array.Copy(report, 0, buffer, offset, Math.Min(count, report.Length));

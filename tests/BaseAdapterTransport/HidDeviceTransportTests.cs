@@ -55,20 +55,20 @@ namespace Tests.BaseAdapterTransport
                 Assert.True(holder.Open(CancellationToken.None));
                 using (var feeding = new CancellationTokenSource())
                 {
-                    var filler = Task.Run(() =>
+                    var filler = Task.Factory.StartNew(() =>
                     {
                         while (!feeding.IsCancellationRequested)
                         {
                             device.Stream.Input.Add(Report(0));
                             Thread.Sleep(20);
                         }
-                    });
+                    }, TaskCreationOptions.LongRunning);
 
-                    var read = Task.Run(() => holder.Read(5000));
-                    Thread.Sleep(300);
+                    var read = Task.Factory.StartNew(() => holder.Read(5000), TaskCreationOptions.LongRunning);
+                    Assert.True(AdapterDeviceTests.WaitFor(() => device.Stream.Reads > 0));
                     holder.CancelIo();
 
-                    Assert.True(read.Wait(2000));
+                    Assert.True(read.Wait(3000));
                     Assert.Null(read.Result);
                     feeding.Cancel();
                     filler.Wait();
