@@ -31,6 +31,13 @@ if ! gsec -user SYSDBA -password masterkey -display SYSDBA >/dev/null 2>&1; then
   (. /etc/firebird/3.0/SYSDBA.password && gsec -user SYSDBA -password "$ISC_PASSWORD" -modify SYSDBA -pw masterkey)
 fi
 
-export MONO_IOMAP=all
 dotnet build AlarmSystem.sln -nologo -v q
-xvfb-run -a dotnet test tests/Tests.csproj --no-build -nologo --logger "console;verbosity=normal"
+
+# The last line counts the tests in a plain form: "Tests: N passed, N failed, N skipped".
+log=$(mktemp)
+trap 'rm -f "$log"' EXIT
+rc=0
+xvfb-run -a dotnet test tests/Tests.csproj --no-build -nologo --logger "console;verbosity=normal" 2>&1 | tee "$log" || rc=$?
+count() { grep -E "^ +$1: +[0-9]+ *$" "$log" | tail -n 1 | grep -oE "[0-9]+" || echo 0; }
+echo "Tests: $(count Passed) passed, $(count Failed) failed, $(count Skipped) skipped"
+exit $rc
