@@ -8,13 +8,12 @@ namespace IWshRuntimeLibrary
 {
     public interface IWshShortcut
     {
-        string Arguments { get; set; }
-        string TargetPath { get; set; }
-        int WindowStyle { get; set; }
-        string Description { get; set; }
-        string WorkingDirectory { get; set; }
-        string IconLocation { get; set; }
-        string FullName { get; }
+        string Arguments { set; }
+        string TargetPath { set; }
+        int WindowStyle { set; }
+        string Description { set; }
+        string WorkingDirectory { set; }
+        string IconLocation { set; }
         void Save();
     }
 
@@ -28,9 +27,11 @@ namespace IWshRuntimeLibrary
 
     internal class WshShortcut : IWshShortcut
     {
+        private readonly string fullName;
+
         public WshShortcut(string fullName)
         {
-            FullName = fullName;
+            this.fullName = fullName;
         }
 
         public string Arguments { get; set; }
@@ -39,7 +40,6 @@ namespace IWshRuntimeLibrary
         public string Description { get; set; }
         public string WorkingDirectory { get; set; }
         public string IconLocation { get; set; }
-        public string FullName { get; private set; }
 
         public void Save()
         {
@@ -51,7 +51,7 @@ namespace IWshRuntimeLibrary
             text.AppendLine("IconLocation=" + IconLocation);
             text.AppendLine("Description=" + Description);
             text.AppendLine("WindowStyle=" + WindowStyle);
-            File.WriteAllText(FullName, text.ToString(), Encoding.UTF8);
+            File.WriteAllText(fullName, text.ToString(), Encoding.UTF8);
         }
     }
 }
