@@ -40,6 +40,10 @@ namespace Tests.BaseAdapterTransport
                 device.Stream.Input.Add(Report(0x05));
                 Assert.Equal(0x05, holder.Read(1000)[1]);
 
+                // No report within the timeout (HidSharp throws TimeoutException): nothing read, the device stays open.
+                Assert.Null(holder.Read(100));
+                Assert.True(holder.IsOpen);
+
                 list.Devices.Clear();
                 list.Changed();
                 Assert.False(holder.IsOpen);

@@ -284,6 +284,10 @@ namespace BaseAdapterTransport.Core.Transport.Impl
 				while(swatch.ElapsedMilliseconds < timeout);
 				return null;
 			}
+			catch(TimeoutException)
+			{
+				return null;
+			}
 			catch(Exception ex)
 			{
 				Log.ErrorFormat(ChannelIdent + ": Ошибка чтения: {0}", ex.Message);
