@@ -132,8 +132,6 @@ namespace BaseAdapterTransport.Core.Transport.Impl {
 
       // Cleared on every attempt, so the errors describe only the latest attempt.
       OpenErrors.Clear();
-      // Refreshed before Close, because Close calls IsConnected. A stale timestamp there would
-      // mark the link as timed out and log a timeout close.
       lastActivityTicks = Environment.TickCount;
 
       try {
