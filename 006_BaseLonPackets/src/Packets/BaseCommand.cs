@@ -80,6 +80,20 @@ namespace BaseLonPackets.Packets
             return true;
         }
 
+        /// <summary>
+        /// Makes this a network REQUEST with the given code and data, to the NID when the node is 0,
+        /// else to subnet/node.
+        /// </summary>
+        protected void SetRequest(MessageCode code, byte[] requestData)
+        {
+            commandType = CommandType.SendPacket;
+            typeService = ServiceType.REQUEST;
+            messageCode = code;
+            data = requestData;
+            typeAddres = Addres.NodeAddres == 0 ? AddresType.NeuronID : AddresType.SubnetNode;
+            command = new byte[(data?.Length ?? 0) + (typeAddres == AddresType.NeuronID ? 9 : 4)];
+        }
+
         private bool IsNetwork => commandType == CommandType.SendPacket;
 
         private void Fill()

@@ -12,20 +12,7 @@ namespace BaseLonPackets.Packets
         public ChecksumRecalculate(IAddres addres, byte form)
             : base(addres, false)
         {
-            commandType = CommandType.SendPacket;
-            typeService = ServiceType.REQUEST;
-            messageCode = MessageCode.NM_checksum_recalc_request;
-            data = new byte[] { form };
-            if (addres.NodeAddres == 0)
-            {
-                typeAddres = AddresType.NeuronID;
-                command = new byte[data.Length + 9];
-            }
-            else
-            {
-                typeAddres = AddresType.SubnetNode;
-                command = new byte[data.Length + 4];
-            }
+            SetRequest(MessageCode.NM_checksum_recalc_request, new byte[] { form });
         }
 
         public bool IsReply(byte[] reply)

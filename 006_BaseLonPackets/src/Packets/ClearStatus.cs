@@ -19,19 +19,7 @@ namespace BaseLonPackets.Packets
         public ClearStatus(IAddres addres, bool authMode)
             : base(addres, authMode)
         {
-            commandType = CommandType.SendPacket;
-            typeService = ServiceType.REQUEST;
-            messageCode = MessageCode.NM_clear_status;
-            if (addres.NodeAddres == 0)
-            {
-                typeAddres = AddresType.NeuronID;
-                command = new byte[9];
-            }
-            else
-            {
-                typeAddres = AddresType.SubnetNode;
-                command = new byte[4];
-            }
+            SetRequest(MessageCode.NM_clear_status, null);
         }
 
         public bool IsReply(byte[] reply)

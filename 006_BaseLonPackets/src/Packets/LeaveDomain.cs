@@ -11,20 +11,7 @@ namespace BaseLonPackets.Packets
         public LeaveDomain(IAddres addres, byte index, bool authMode)
             : base(addres, authMode)
         {
-            commandType = CommandType.SendPacket;
-            typeService = ServiceType.REQUEST;
-            messageCode = MessageCode.NM_leave_domain;
-            data = new byte[] { index };
-            if (addres.NodeAddres == 0)
-            {
-                typeAddres = AddresType.NeuronID;
-                command = new byte[data.Length + 9];
-            }
-            else
-            {
-                typeAddres = AddresType.SubnetNode;
-                command = new byte[data.Length + 4];
-            }
+            SetRequest(MessageCode.NM_leave_domain, new byte[] { index });
         }
 
         public bool IsReply(byte[] reply)

@@ -12,26 +12,15 @@ namespace BaseLonPackets.Packets
         public MemSet(IAddres addres, int offset, short size, byte mask, bool authMode)
             : base(addres, authMode)
         {
-            commandType = CommandType.SendPacket;
-            typeService = ServiceType.REQUEST;
-            messageCode = MessageCode.MemSet;
-            data = new byte[6];
-            data[0] = (byte)((offset >> 16) & 0x1f);
-            data[1] = (byte)((offset >> 8) & 0xff);
-            data[2] = (byte)(offset & 0xff);
-            data[3] = (byte)(size >> 8);
-            data[4] = (byte)size;
-            data[5] = mask;
-            if (addres.NodeAddres == 0)
+            SetRequest(MessageCode.MemSet, new[]
             {
-                typeAddres = AddresType.NeuronID;
-                command = new byte[data.Length + 9];
-            }
-            else
-            {
-                typeAddres = AddresType.SubnetNode;
-                command = new byte[data.Length + 4];
-            }
+                (byte)((offset >> 16) & 0x1f),
+                (byte)((offset >> 8) & 0xff),
+                (byte)(offset & 0xff),
+                (byte)(size >> 8),
+                (byte)size,
+                mask
+            });
         }
 
         /// <summary>
