@@ -9,20 +9,7 @@ namespace Core.Utils {
     /// Шестнадцатеричная запись массива для лога, например "D9 05 06".
     /// </summary>
     public static string ArrayToString( this byte[] array ) {
-      if ( array == null ) {
-        return "null";
-      }
-
-      var sb = new StringBuilder( array.Length * 3 );
-      for ( var i = 0; i < array.Length; i++ ) {
-        if ( i > 0 ) {
-          sb.Append( ' ' );
-        }
-
-        sb.Append( array[ i ].ToString( "X2" ) );
-      }
-
-      return sb.ToString();
+      return ToHexString( array, " " );
     }
 
     /// <summary>
