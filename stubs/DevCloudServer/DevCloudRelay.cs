@@ -17,18 +17,15 @@ namespace Telvanor.DevCloud.DevCloudClient
         private readonly ConcurrentDictionary<string, IPEndPoint> devices = new ConcurrentDictionary<string, IPEndPoint>();
         private readonly ConcurrentDictionary<string, string> values = new ConcurrentDictionary<string, string>();
 
-        public DevCloudRelay(int port = 0)
+        public DevCloudRelay()
         {
-            listener = new TcpListener(IPAddress.Loopback, port);
+            listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             new Thread(AcceptLoop) { IsBackground = true, Name = "DevCloudRelay" }.Start();
         }
 
-        /// <summary>Порт сервера.</summary>
-        public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
-
         /// <summary>Адрес для настройки TelvanorDevCloudAddress.</summary>
-        public string Address => "http://127.0.0.1:" + Port + "/";
+        public string Address => "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
 
         public void Dispose()
         {

@@ -19,13 +19,12 @@ namespace LonAdapterDevice
         private readonly ConcurrentDictionary<DeviceSession, bool> sessions = new ConcurrentDictionary<DeviceSession, bool>();
 
         /// <param name="password">Пароль доступа к сетевому интерфейсу.</param>
-        /// <param name="port">TCP-порт на 127.0.0.1 (0 — свободный).</param>
-        public AdapterDeviceEmulator(string password, int port = 0)
+        public AdapterDeviceEmulator(string password)
         {
             using (var md5 = MD5.Create())
                 passwordMd5 = md5.ComputeHash(Encoding.UTF8.GetBytes(password ?? string.Empty));
 
-            listener = new TcpListener(IPAddress.Loopback, port);
+            listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             new Thread(AcceptLoop) { IsBackground = true, Name = "AdapterDeviceEmulator" }.Start();
         }

@@ -28,7 +28,7 @@ namespace LonAdapterDevice
         public bool UsbScheme { get; private set; }
 
         /// <summary>Авторизация пройдена, идет обмен кадрами.</summary>
-        public bool Authorized { get; private set; }
+        private bool Authorized { get; set; }
 
         /// <summary>
         /// Отправляет кадр клиенту: на USB-схеме добавляется XOR, затем кадр шифруется.

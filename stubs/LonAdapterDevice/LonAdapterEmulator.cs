@@ -24,8 +24,8 @@ namespace LonAdapterDevice
         private readonly byte[] status = new byte[29];
         private readonly ConcurrentQueue<byte[]> received = new ConcurrentQueue<byte[]>();
 
-        public LonAdapterEmulator(string password, byte[] nid, byte version, int port = 0)
-            : base(password, port)
+        public LonAdapterEmulator(string password, byte[] nid, byte version)
+            : base(password)
         {
             ram[0] = AdapterType;
             ram[1] = version;
@@ -39,7 +39,7 @@ namespace LonAdapterDevice
         public List<LonDevice> Devices { get; } = new List<LonDevice>();
 
         /// <summary>Configuration block; byte 24 bit 3 switches the encrypted mode on at reset.</summary>
-        public byte[] Config { get; } = new byte[25];
+        private byte[] Config { get; } = new byte[25];
 
         /// <summary>The encrypted mode in force: the configuration bit as the last reset found it.</summary>
         public bool CryptoActive { get; private set; }

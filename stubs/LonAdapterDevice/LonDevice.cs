@@ -31,21 +31,17 @@ namespace LonAdapterDevice
         public byte[][] Domains { get; } = new byte[2][];
 
         /// <summary>Address table: 15 entries of 5 bytes.</summary>
-        public byte[][] AddressTable { get; } = new byte[15][];
+        private byte[][] AddressTable { get; } = new byte[15][];
 
         /// <summary>Configuration block; byte 24 bit 3 asks for authentication.</summary>
-        public byte[] Config { get; } = new byte[25];
+        private byte[] Config { get; } = new byte[25];
 
         /// <summary>Authentication in force: the configuration bit as the last reset found it.</summary>
         public bool AuthActive { get; private set; }
 
-        public bool RespondsToQuery { get; private set; }
+        private bool RespondsToQuery { get; set; }
 
         public int Resets { get; private set; }
-
-        public int Winks { get; private set; }
-
-        public byte NodeMode { get; private set; }
 
         public byte Subnet => Domains[0][6];
 
@@ -115,7 +111,6 @@ namespace LonAdapterDevice
                     WriteMemory(Address(data), data, 3, data.Length - 3);
                     return Reply(code, data.Take(3).Concat(new byte[] { 0 }).ToArray());
                 case 13: // wink
-                    Winks++;
                     return Reply(code, new byte[0]);
                 case 0x23: // cc_memread [offset 2, count]
                     return Reply(code, ReadMemory((data[0] << 8) | data[1], data[2]));
@@ -149,7 +144,6 @@ namespace LonAdapterDevice
                 case 0x6A: // query domain [index]
                     return Reply(0x2A, Domains[data[0] & 1].ToArray());
                 case 0x6C: // set node mode [mode(, state)]
-                    NodeMode = data[0];
                     return Reply(0x2C, new byte[0]);
                 case 0x6D: // query [kind, index, offset, count]: 1 identity block, 2 configuration
                     return Reply(0x2D, data[0] == 1 ? Identity().Skip(data[2]).Take(data[3]).ToArray()
@@ -171,7 +165,7 @@ namespace LonAdapterDevice
         }
 
         /// <summary>The 21-byte identity block: NID, 7 reserved bytes, program ID.</summary>
-        public byte[] Identity()
+        private byte[] Identity()
         {
             return Nid.Concat(new byte[7]).Concat(Pid).ToArray();
         }
