@@ -30,11 +30,7 @@ namespace Core
             set => domenLenght = value;
         }
 
-        public byte ShortDomenAddres
-        {
-            get => shortDomenAddres;
-            set => shortDomenAddres = value;
-        }
+        public byte ShortDomenAddres => shortDomenAddres;
 
         public byte SegmentAddres
         {

@@ -19,7 +19,7 @@ namespace Core.Adapters {
     /// <summary>
     /// Схема URI адаптера.
     /// </summary>
-    public const string Scheme = "lon";
+    private const string Scheme = "lon";
 
     public AdapterUrlConverter( Uri uri ) {
       if ( uri == null ) {

@@ -6,7 +6,7 @@ namespace Localization {
     /// <summary>
     /// Префикс ключа локализации.
     /// </summary>
-    public const string KeyPrefix = "@+";
+    private const string KeyPrefix = "@+";
 
     /// <summary>
     /// Возвращает текст для ключа. Таблиц перевода в программе нет, поэтому текстом служит сам

@@ -1,5 +1,3 @@
-using System;
-
 namespace Core.SApi {
   /// <summary>
   /// Описание ошибки для показа пользователю: ключ локализации и параметры подстановки.
@@ -17,11 +15,5 @@ namespace Core.SApi {
     /// Параметры для строки формата.
     /// </summary>
     public object[] Parameters { get; set; }
-
-    public override string ToString() {
-      return Parameters == null || Parameters.Length == 0
-        ? FormatString
-        : FormatString + " (" + string.Join( ", ", Parameters ) + ")";
-    }
   }
 }
