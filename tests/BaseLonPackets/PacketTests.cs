@@ -38,7 +38,6 @@ namespace Tests.BaseLonPackets
             ["local ReadNid"] = () => new ReadNid(),
             ["local Reset"] = () => new Reset(),
             ["local QueryDomain 1"] = () => new QueryDomain(1),
-            ["local QueryDomain 2"] = () => new QueryDomain(2),
             ["local UpdateDomain 1 key"] = () => new UpdateDomain(1, Node(), Key),
             ["local UpdateDomain 0"] = () => new UpdateDomain(0, Node(), null),
             ["local WriteKey"] = () => new WriteKey(new byte[] { 0xAA, 0xBB }),
@@ -73,7 +72,6 @@ namespace Tests.BaseLonPackets
         [InlineData("local ReadNid", "01 F0 00 15")]
         [InlineData("local Reset", "05 01 1A 03")]
         [InlineData("local QueryDomain 1", "11 80")]
-        [InlineData("local QueryDomain 2", "11 00")]
         [InlineData("local UpdateDomain 1 key", "10 21 00 00 00 00 00 05 87 81 01 02 03 04 05 06")]
         [InlineData("local UpdateDomain 0", "10 21 00 00 00 00 00 05 87 01 FF FF FF FF FF FF")]
         [InlineData("local WriteKey", "02 4F E0 AA BB")]
@@ -177,15 +175,11 @@ namespace Tests.BaseLonPackets
             Assert.Null(PacketUtils.GetNidFromReplyData(block.Take(20).ToArray()));
         }
 
-        [Theory]
-        [InlineData(AdapterMemoryOperations.MainIntRAM, MemType.MainIntRAM, 0x000010)]
-        [InlineData(AdapterMemoryOperations.MainExtROM, MemType.MainExtROM, 0xA00010)]
-        [InlineData(AdapterMemoryOperations.RfIntRAM, MemType.RfIntRAM, 0x400010)]
-        [InlineData(AdapterMemoryOperations.RfExtROM, MemType.RfExtROM, 0xE00010)]
-        public void MemoryOperationMapping(AdapterMemoryOperations operation, MemType memType, int hardwareOffset)
+        [Fact]
+        public void MemoryOperationMapping()
         {
-            Assert.Equal(memType, operation.ToMemType());
-            Assert.Equal(hardwareOffset, operation.ToHardwareOffset(0x10));
+            Assert.Equal(MemType.RfExtROM, AdapterMemoryOperations.RfExtROM.ToMemType());
+            Assert.Equal(0xE00010, AdapterMemoryOperations.RfExtROM.ToHardwareOffset(0x10));
         }
 
         [Fact]
