@@ -35,6 +35,7 @@ namespace BaseLonPackets
         private readonly ITransportHolder holder;
         private readonly bool usbSchemeOverIp;
         private volatile bool encryptionMode;
+        private volatile bool opened;
 
         public TransportPort(string name, AdapterDescription description)
         {
@@ -56,13 +57,18 @@ namespace BaseLonPackets
 
         public bool Open()
         {
-            return holder.Open(cancel.Token);
+            return opened = holder.Open(cancel.Token);
         }
 
-        public bool IsOpen => holder.IsOpen;
+        /// <summary>
+        /// Open from Open until Close: the holder closes an idle link by itself and each frame
+        /// opens it again; the port counts as closed once that reopening fails.
+        /// </summary>
+        public bool IsOpen => opened;
 
         public void Close()
         {
+            opened = false;
             holder.Close();
         }
 
@@ -150,7 +156,7 @@ namespace BaseLonPackets
                 {
                     frame[1] = (byte)(0x80 | data.Length);
                 }
-                if (!holder.IsOpen || !holder.Write(frame, timeout))
+                if (!opened || !(opened = holder.Open(cancel.Token)) || !holder.Write(frame, timeout))
                     return null;
                 var answer = holder.Read(timeout);
                 int count;

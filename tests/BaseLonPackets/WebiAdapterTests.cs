@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using BaseAdapter.Address;
 using BaseAdapter.Exceptions;
+using BaseAdapterTransport.Core.Transport;
 using BaseLonPackets;
 using BaseLonPackets.Packets;
 using Core;
@@ -103,6 +105,20 @@ namespace Tests.BaseLonPackets
             Assert.Equal(new byte[3], adapter.Read(At(5), 3, 0x0120, AdapterMemoryOperations.MainIntRAM).Data);
             Assert.Equal(new byte[] { LonAdapterEmulator.AdapterType, 3 },
                          adapter.Read(null, 2, 0, AdapterMemoryOperations.AdapterRAM).Data);
+        }
+
+        [Fact]
+        public void LinkClosedWhileIdleIsOpenedAgainByTheNextCommand()
+        {
+            Open();
+            Assert.True(adapter.Write(At(5), new byte[] { 7 }, 1, 0x0130, AdapterMemoryOperations.MainExtRAM));
+            var port = typeof(BaseComWebiAdapter).GetField("port", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(adapter);
+            var holder = (ITransportHolder)typeof(TransportPort).GetField("holder", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(port);
+
+            holder.Close(); // as the holder's inactivity timeout does
+
+            Assert.True(adapter.IsOpen());
+            Assert.Equal(new byte[] { 7 }, adapter.Read(At(5), 1, 0x0130, AdapterMemoryOperations.MainExtRAM).Data);
         }
 
         [Fact]
