@@ -23,6 +23,8 @@ namespace Tests.DatabaseChecker
             IDbLifter lifter = new DatabaseValidator();
             var plan = new BackupPlan { Name = "integral", DatabaseServer = "127.0.0.1", DatabasePath = dir + ".fdb", BackupDir = dir, PlanType = BackupType.Cycle, PlanCount = 1 };
 
+            // A plan without a folder is a failed backup, not an exception that would stop the service's thread.
+            Assert.False(lifter.BackupDB(new BackupPlan { Name = "integral", DatabaseServer = "127.0.0.1", DatabasePath = plan.DatabasePath }, null, null));
             Assert.True(lifter.BackupDB(plan, null, null));
             var backup = Assert.Single(Directory.GetFiles(dir));
             Assert.NotEqual(old, backup);

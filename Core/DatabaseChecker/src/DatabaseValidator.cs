@@ -20,11 +20,14 @@ namespace CommonARM.DatabaseChecker
 
         public bool BackupDB(BackupPlan plan, string logFile, BackgroundWorker worker)
         {
-            var fileName = Path.Combine(plan.BackupDir, BackupFileHelper.GenerateBackupFileName(plan.Name, DateTime.Now));
-            log.InfoFormat("Резервное копирование {0}:{1} в {2}", plan.DatabaseServer, plan.DatabasePath, fileName);
-            Report(worker, 0, fileName);
+            string fileName = null;
             try
             {
+                // A plan without a folder fails here like any other backup, so the service's
+                // backup thread goes on and stamps the result.
+                fileName = Path.Combine(plan.BackupDir, BackupFileHelper.GenerateBackupFileName(plan.Name, DateTime.Now));
+                log.InfoFormat("Резервное копирование {0}:{1} в {2}", plan.DatabaseServer, plan.DatabasePath, fileName);
+                Report(worker, 0, fileName);
                 Directory.CreateDirectory(plan.BackupDir);
                 using (var stream = File.Create(fileName))
                 {
@@ -35,7 +38,10 @@ namespace CommonARM.DatabaseChecker
             {
                 log.Error("Ошибка резервного копирования " + plan.DatabasePath, ex);
                 WriteLog(logFile, ex.Message);
-                File.Delete(fileName);
+                if (File.Exists(fileName))
+                {
+                    File.Delete(fileName);
+                }
                 return false;
             }
 
