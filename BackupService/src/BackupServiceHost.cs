@@ -23,18 +23,22 @@ namespace BackupService
 
         private readonly IPAddress address;
         private readonly int port;
-        private readonly string databasePath;
+        private readonly Configuration stored;
         private readonly object syncObject = new object();
         private Configuration configuration;
         private ThreadAdministrator administrator;
         private SocketThread socketThread;
         private BackupThread backupThread;
 
-        public BackupServiceHost(IPAddress address, int port, string databasePath, DatabaseValidator validator)
+        /// <summary>
+        /// configuration is the one read from config.conf; the service writes the file through it.
+        /// </summary>
+        public BackupServiceHost(IPAddress address, int port, Configuration configuration, DatabaseValidator validator)
         {
             this.address = address;
             this.port = port;
-            this.databasePath = databasePath;
+            stored = configuration;
+            this.configuration = configuration;
             Validator = validator;
             HelperFactory = new BackupProcessHelperFactory(validator);
         }
@@ -63,7 +67,6 @@ namespace BackupService
 
         public void Start()
         {
-            configuration = new Configuration(databasePath);
             administrator = new ThreadAdministrator();
             backupThread = new BackupThread(this);
             socketThread = new SocketThread(this, address, port);
@@ -85,8 +88,8 @@ namespace BackupService
         {
             lock (syncObject)
             {
+                Save(config);
                 configuration = config;
-                configuration.SaveConfiguration();
             }
             log.Info("Новая конфигурация сохранена");
         }
@@ -98,9 +101,26 @@ namespace BackupService
         {
             lock (syncObject)
             {
-                configuration.SaveConfiguration();
+                Save(configuration);
             }
             socketThread.SendBroadcastData();
+        }
+
+        /// <summary>
+        /// A configuration that came over the link is written through the one read from the file.
+        /// </summary>
+        private void Save(Configuration config)
+        {
+            if (config != stored)
+            {
+                stored.Password = config.Password;
+                stored.RemoveAll();
+                foreach (var plan in config)
+                {
+                    stored.AddPlan(plan);
+                }
+            }
+            stored.SaveConfiguration();
         }
 
         public void Dispose()

@@ -26,7 +26,7 @@ namespace BackupService
             var address = IPAddress.Parse(settings["Address"] ?? IPAddress.Loopback.ToString());
 
             using (var stop = new ManualResetEvent(false))
-            using (var host = new BackupServiceHost(address, port, settings["DatabasePath"], new DatabaseValidator()))
+            using (var host = new BackupServiceHost(address, port, new ConfigurationBackup.Configuration(settings["DatabasePath"]), new DatabaseValidator()))
             {
                 host.Start();
                 log.InfoFormat("Служба обслуживания запущена на {0}:{1}", address, host.Port);

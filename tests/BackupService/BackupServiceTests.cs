@@ -8,7 +8,6 @@ using CommonARM.DatabaseChecker;
 using Communication.Common.ClientSide;
 using ConfigurationBackup;
 using ConfigurationBackup.CommonBackup;
-using ConfigurationBackup.Tools;
 using FirebirdSql.Data.FirebirdClient;
 using SockData;
 using Xunit;
@@ -16,17 +15,14 @@ using Xunit;
 namespace Tests.BackupService
 {
     // The backup maintenance service on a free loopback port, its client, and a real Firebird
-    // database on 127.0.0.1:3050 (test.sh starts the server). The service reads and writes the
-    // machine's config.conf, kept aside and put back around each test; BackupServerManager is one
-    // per process, hence the collection.
+    // database on 127.0.0.1:3050 (test.sh starts the server). The service's config.conf lies in the
+    // test's folder; BackupServerManager is one per process, hence the collection.
     [Collection("BackupServerManager")]
     public class BackupServiceTests : IDisposable
     {
         private static readonly TimeSpan wait = TimeSpan.FromSeconds(30);
 
         private readonly string dir = Path.Combine(Path.GetTempPath(), "backupsvc_" + Guid.NewGuid().ToString("N"));
-        private readonly string configFile = new ConfigurationFileFinder("config.conf").GetFileName();
-        private readonly byte[] savedConfig;
         private readonly BackupServiceHost host;
         private readonly BackupServiceClient client;
         private readonly BlockingCollection<Configuration> pushed = new BlockingCollection<Configuration>();
@@ -34,11 +30,10 @@ namespace Tests.BackupService
         public BackupServiceTests()
         {
             Directory.CreateDirectory(dir);
-            savedConfig = File.Exists(configFile) ? File.ReadAllBytes(configFile) : null;
-            File.Delete(configFile);
             CreateDatabase(DatabasePath);
 
-            host = new BackupServiceHost(IPAddress.Loopback, 0, DatabasePath, new DatabaseValidator());
+            var config = Tests.ConfigurationBackup.ConfigurationTests.Open(dir, Dns.GetHostName(), DatabasePath);
+            host = new BackupServiceHost(IPAddress.Loopback, 0, config, new DatabaseValidator());
             host.Start();
             client = new BackupServiceClient($"grpc://127.0.0.1:{host.Port}", allowRedirection: true);
             client.OnDataCallBack += (sender, e) => pushed.Add(e.Configuration);
@@ -63,6 +58,7 @@ namespace Tests.BackupService
             client.SetNewConfiguration(config);
             Assert.True(pushed.TryTake(out var received, wait));
             Assert.Equal(DatabasePath, received.GetPlan("integral").DatabasePath);
+            Assert.Equal("secret", Tests.ConfigurationBackup.ConfigurationTests.Open(dir, "host", "/x.fdb").Password);
 
             Assert.True(client.IsPasswordProtected());
             Assert.Null(client.GetConfiguration("wrong"));
@@ -141,12 +137,6 @@ namespace Tests.BackupService
         {
             client.Dispose();
             host.Dispose();
-            File.Delete(configFile);
-            File.Delete(configFile + "_prev");
-            if (savedConfig != null)
-            {
-                File.WriteAllBytes(configFile, savedConfig);
-            }
             Directory.Delete(dir, true);
             File.Delete(DatabasePath);
             File.Delete(RestoredPath);

@@ -23,7 +23,7 @@ namespace Tests.ConfigurationBackup
             }
         }
 
-        private static Configuration Open(string dir, string hostName, string databasePath)
+        internal static Configuration Open(string dir, string hostName, string databasePath)
         {
             var ctor = typeof(Configuration).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance, null,
                 new[] { typeof(ConfigurationFileFinder), typeof(string), typeof(string) }, null);
