@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using ConfigurationBackup.CommonBackup;
 using ServerCore.Threads.Common;
 
@@ -10,18 +9,17 @@ namespace BackupService.Threads
     /// Runs the forced backups and restores sent to it, and each plan's weekly backup and sweep
     /// when its day and time come.
     /// </summary>
-    public class BackupThread : CustomThread
+    public class BackupThread : ServiceThread
     {
         private const int sleepInterval = 500;
 
         private readonly CustomContext localContext = new BackupContext();
-        private readonly ManualResetEvent ready = new ManualResetEvent(false);
         private readonly BackupServiceHost host;
 
-        public BackupThread(BackupServiceHost host)
+        public BackupThread(BackupServiceHost host) : base(sleepInterval)
         {
             this.host = host;
-            ready.Set();
+            Ready();
         }
 
         public override string ThreadName()
@@ -32,18 +30,6 @@ namespace BackupService.Threads
         public override CustomContext Context()
         {
             return localContext;
-        }
-
-        protected override void Exec()
-        {
-            base.Exec();
-            ready.WaitOne();
-            while (!Terminated)
-            {
-                ExecuteCommands();
-                RunSchedules();
-                Thread.Sleep(sleepInterval);
-            }
         }
 
         public void Backup(string planName)
@@ -73,7 +59,10 @@ namespace BackupService.Threads
             host.ConfigurationStamped();
         }
 
-        private void RunSchedules()
+        /// <summary>
+        /// Runs the plans' scheduled backups and sweeps.
+        /// </summary>
+        protected override void Work()
         {
             var now = host.Clock();
             foreach (var plan in host.Configuration.ToList())

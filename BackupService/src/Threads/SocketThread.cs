@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using BackupService.Commands;
 using ConfigurationBackup;
 using ServerCore;
@@ -13,22 +12,21 @@ namespace BackupService.Threads
     /// <summary>
     /// Accepts clients on the service port; each client is served by its own ClientConnection.
     /// </summary>
-    public class SocketThread : CustomThread, IThreadSocket
+    public class SocketThread : ServiceThread, IThreadSocket
     {
         private const int sleepInterval = 50;
 
         private readonly CustomContext localContext = new SocketContext();
-        private readonly ManualResetEvent ready = new ManualResetEvent(false);
         private readonly List<ClientConnection> connections = new List<ClientConnection>();
         private readonly BackupServiceHost host;
         private readonly TcpListener listener;
 
-        public SocketThread(BackupServiceHost host, IPAddress address, int port)
+        public SocketThread(BackupServiceHost host, IPAddress address, int port) : base(sleepInterval)
         {
             this.host = host;
             listener = new TcpListener(address, port);
             listener.Start();
-            ready.Set();
+            Ready();
         }
 
         public override string ThreadName()
@@ -41,23 +39,19 @@ namespace BackupService.Threads
             return localContext;
         }
 
-        protected override void Exec()
+        protected override void Work()
         {
-            base.Exec();
-            // The thread starts in the base constructor, before the listener exists.
-            ready.WaitOne();
-            while (!Terminated)
+            while (listener.Pending())
             {
-                ExecuteCommands();
-                while (listener.Pending())
-                {
-                    var client = listener.AcceptTcpClient();
-                    Log.Info("Подключение клиента " + client.Client.RemoteEndPoint);
-                    connections.RemoveAll(connection => connection.Closed);
-                    connections.Add(new ClientConnection(this, host, client));
-                }
-                Thread.Sleep(sleepInterval);
+                var client = listener.AcceptTcpClient();
+                Log.Info("Подключение клиента " + client.Client.RemoteEndPoint);
+                connections.RemoveAll(connection => connection.Closed);
+                connections.Add(new ClientConnection(this, host, client));
             }
+        }
+
+        protected override void Stopped()
+        {
             listener.Stop();
             foreach (var connection in connections)
             {
@@ -72,9 +66,7 @@ namespace BackupService.Threads
 
         public void CreateForceBackupCommand(string backupName)
         {
-            var command = new ForceBackupCommand(backupName);
-            command.Initialize();
-            CommandsIn.AddCommand(command);
+            Send(new BackupThreadCommand("Резервное копирование " + backupName, thread => thread.Backup(backupName)));
         }
 
         /// <summary>
@@ -82,7 +74,11 @@ namespace BackupService.Threads
         /// </summary>
         public void CreateRestoreCommand(ServerCore.BackupCore.IBackupProcessHelper helper)
         {
-            var command = new RestoreCommand(helper);
+            Send(new BackupThreadCommand("Восстановление из резервной копии", thread => helper.Run()));
+        }
+
+        private void Send(BackupThreadCommand command)
+        {
             command.Initialize();
             CommandsIn.AddCommand(command);
         }

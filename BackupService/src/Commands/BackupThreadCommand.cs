@@ -1,21 +1,23 @@
 using System;
 using BackupService.Threads;
-using ServerCore.BackupCore;
 using ServerCore.Commands.Common;
 using ServerCore.Threads.Socket;
 
 namespace BackupService.Commands
 {
     /// <summary>
-    /// A restore asked for by a client: taken by the socket thread, run by the backup thread.
+    /// Work asked for by a client (a forced backup, a restore): taken by the socket thread, run by
+    /// the backup thread, so that two never overlap.
     /// </summary>
-    public class RestoreCommand : CustomCommand
+    public class BackupThreadCommand : CustomCommand
     {
-        private readonly IBackupProcessHelper helper;
+        private readonly string description;
+        private readonly Action<BackupThread> work;
 
-        public RestoreCommand(IBackupProcessHelper helper)
+        public BackupThreadCommand(string description, Action<BackupThread> work)
         {
-            this.helper = helper;
+            this.description = description;
+            this.work = work;
         }
 
         [Step(0, typeof(SocketContext))]
@@ -28,7 +30,7 @@ namespace BackupService.Commands
         [Step(1, typeof(BackupContext))]
         public void Run(BackupThread thread)
         {
-            helper.Run();
+            work(thread);
             State = CommandState.Finish;
         }
 
@@ -39,7 +41,7 @@ namespace BackupService.Commands
 
         public override string CommandDescription()
         {
-            return "Восстановление из резервной копии";
+            return description;
         }
     }
 }
