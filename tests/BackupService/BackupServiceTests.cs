@@ -116,7 +116,9 @@ namespace Tests.BackupService
             {
                 connection.Open();
                 new FbCommand("create table T (A integer)", connection).ExecuteNonQuery();
-                new FbCommand("insert into T values (42)", connection).ExecuteNonQuery();
+                var insert = new FbCommand("insert into T values (@A)", connection);
+                insert.Parameters.AddWithValue("@A", 42);
+                insert.ExecuteNonQuery();
             }
             FbConnection.ClearAllPools();
         }
