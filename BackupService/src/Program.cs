@@ -10,7 +10,7 @@ namespace BackupService
 {
     public static class Program
     {
-        public const int DefaultPort = 3254;
+        private const int defaultPort = 3254;
 
         private static readonly ILog log = LogManager.GetLogger(typeof(Program));
 
@@ -22,7 +22,7 @@ namespace BackupService
         {
             BasicConfigurator.Configure();
             var settings = ConfigurationManager.AppSettings;
-            var port = int.TryParse(settings["Port"], out var value) ? value : DefaultPort;
+            var port = int.TryParse(settings["Port"], out var value) ? value : defaultPort;
             var address = IPAddress.Parse(settings["Address"] ?? IPAddress.Loopback.ToString());
 
             using (var stop = new ManualResetEvent(false))

@@ -15,7 +15,7 @@ namespace Communication.Common.Helpers
     {
         private const int maxMessageLength = 64 * 1024 * 1024;
 
-        public static readonly JsonSerializer Serializer = JsonSerializer.Create(new JsonSerializerSettings
+        private static readonly JsonSerializer serializer = JsonSerializer.Create(new JsonSerializerSettings
         {
             Converters = { new ConfigurationConverter(), new BackupPlanConverter() }
         });
@@ -35,7 +35,7 @@ namespace Communication.Common.Helpers
 
         public void Write(ServiceMessage message)
         {
-            var data = Encoding.UTF8.GetBytes(JObject.FromObject(message, Serializer).ToString(Formatting.None));
+            var data = Encoding.UTF8.GetBytes(JObject.FromObject(message, serializer).ToString(Formatting.None));
             lock (writeLock)
             {
                 writer.Write(data.Length);
@@ -59,17 +59,17 @@ namespace Communication.Common.Helpers
             {
                 throw new EndOfStreamException();
             }
-            return JObject.Parse(Encoding.UTF8.GetString(data)).ToObject<ServiceMessage>(Serializer);
+            return JObject.Parse(Encoding.UTF8.GetString(data)).ToObject<ServiceMessage>(serializer);
         }
 
         public static JToken ToToken(object value)
         {
-            return value == null ? JValue.CreateNull() : JToken.FromObject(value, Serializer);
+            return value == null ? JValue.CreateNull() : JToken.FromObject(value, serializer);
         }
 
         public static object FromToken(JToken token, Type type)
         {
-            return token == null || token.Type == JTokenType.Null ? null : token.ToObject(type, Serializer);
+            return token == null || token.Type == JTokenType.Null ? null : token.ToObject(type, serializer);
         }
 
         public void Dispose()
