@@ -107,7 +107,8 @@ namespace BackupService
         }
 
         /// <summary>
-        /// A configuration that came over the link is written through the one read from the file.
+        /// A configuration that came over the link is written through the one read from the file,
+        /// which knows where that file is.
         /// </summary>
         private void Save(Configuration config)
         {
