@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Concurrent;
 using System.Configuration;
+using System.IO;
 using System.Reflection;
 using log4net;
 
@@ -29,6 +31,14 @@ namespace Telvanor.Configuration {
 
       SystemConfiguration = new SystemConfiguration( this );
     }
+
+    /// <summary>
+    /// Папка баз данных по умолчанию: параметр DatabaseDirDefault, иначе Ixrevan-Integral\Database
+    /// в общей папке данных программ.
+    /// </summary>
+    public static string DatabaseDirDefault =>
+      Instance.GetParameter( nameof(DatabaseDirDefault) )
+      ?? Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.CommonApplicationData ), "Ixrevan-Integral", "Database" );
 
     /// <summary>
     /// Системные настройки.

@@ -12,5 +12,12 @@ namespace Core.SApi {
       action( obj );
       return obj;
     }
+
+    /// <summary>
+    /// Значение, вычисленное по объекту, или <paramref name="defaultValue"/>, если объекта нет.
+    /// </summary>
+    public static TResult Return<T, TResult>( this T obj, Func<T, TResult> evaluator, TResult defaultValue = default(TResult) ) {
+      return obj == null ? defaultValue : evaluator( obj );
+    }
   }
 }
