@@ -241,7 +241,7 @@ namespace DatabaseTools
             // task before it starts.
             Task.Run(() =>
                 {
-                    using(var manager = new DatabaseToolsController(holder, databaseServer, databasePath))
+                    using(var manager = new DatabaseToolsController(holder, databasePath, databaseServer))
                     {
                         log.DebugFormat("Настройка новой БД: {0}:{1}", databaseServer, databasePath);
                         manager.InitializeController();

@@ -1,4 +1,5 @@
 using System;
+using DatabaseTools.Components;
 
 namespace DatabaseTools
 {

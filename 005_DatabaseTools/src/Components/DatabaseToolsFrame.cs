@@ -203,12 +203,14 @@ namespace DatabaseTools.Components
             this.txtMaxTrafficHours.TextChanged += (sender, args) => this.PropertiesHasChanged();
             this.txtMaxStatesMonths.TextChanged += (sender, args) => this.PropertiesHasChanged();
             this.txtMaxGraphHistoryMonths.TextChanged += (sender, args) => this.PropertiesHasChanged();
+            this.txtMaxTrafficMmpiHours.TextChanged += (sender, args) => this.PropertiesHasChanged();
 
             this.chbIsCleanByCountEnabled.CheckedChanged += (sender, args) => this.PropertiesHasChanged();
             this.chbIsCleanByDateEnabled.CheckedChanged += (sender, args) => this.PropertiesHasChanged();
             this.chbIsCleanTrafficByTimeEnabled.CheckedChanged += (sender, args) => this.PropertiesHasChanged();
             this.chbIsCleanStatesByMonthsEnabled.CheckedChanged += (sender, args) => this.PropertiesHasChanged();
             this.chbIsCleanGraphHistoryByMonthsEnabled.CheckedChanged += (sender, args) => this.PropertiesHasChanged();
+            this.chbIsCleanTrafficMmpiByTimeEnabled.CheckedChanged += (sender, args) => this.PropertiesHasChanged();
 
             // Replaces the designer's "no storage" text until the backup state is known.
             this.SetTopPanelMode(TopPanelMode.Empty);

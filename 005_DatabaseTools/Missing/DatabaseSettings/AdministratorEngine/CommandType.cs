@@ -1,0 +1,10 @@
+namespace DatabaseSettings.AdministratorEngine
+{
+    /// <summary>
+    /// Commands for a program of the complex on a host.
+    /// </summary>
+    public enum CommandType
+    {
+        START
+    }
+}

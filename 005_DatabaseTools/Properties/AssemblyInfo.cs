@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests reach the detacher and the pages' handlers.
+[assembly: InternalsVisibleTo("Tests")]
