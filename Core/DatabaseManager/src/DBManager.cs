@@ -105,13 +105,15 @@ namespace DatabaseManager {
     }
 
     /// <summary>
-    /// Пересоздает фабрику сессий по основному подключению.
+    /// Пересоздает фабрику сессий по основному подключению; прежние подключения пула закрываются
+    /// (после смены или восстановления базы данных они недействительны).
     /// </summary>
     /// <param name="checkConnection">Сразу открыть подключение, чтобы неверные настройки сказались здесь.</param>
     /// <exception cref="DatabaseException">Подключиться не удалось.</exception>
     public void ReConnect( bool checkConnection ) {
       log.Info( "Подключение к базе данных " + ServerName + ":" + DataBasePath );
       try {
+        FbConnection.ClearAllPools();
         var configuration = new NHibernate.Cfg.Configuration();
         configuration.DataBaseIntegration( db => {
           db.ConnectionString = ConnectionString;
