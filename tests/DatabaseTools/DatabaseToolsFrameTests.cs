@@ -1,0 +1,156 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Windows.Forms;
+using BackupService;
+using CommonARM.DatabaseChecker;
+using Communication.Common.ClientSide;
+using ConfigurationBackup;
+using ConfigurationBackup.CommonBackup;
+using Core.Common;
+using DatabaseTools;
+using DatabaseTools.Components;
+using Xunit;
+
+namespace Tests.DatabaseTools
+{
+    // The maintenance page on a form, against the backup service on a free loopback port (its config.conf
+    // in the test's folder) that the database's AppRelation/Host rows name. One service and one
+    // DBManager per process, hence the collection.
+    [Collection("BackupServerManager")]
+    public class DatabaseToolsFrameTests : IDisposable
+    {
+        private readonly TestDatabase db = new TestDatabase();
+        private readonly BackupServiceHost host;
+        private readonly Form form = new Form();
+        private readonly DatabaseToolsFrame page;
+
+        public DatabaseToolsFrameTests()
+        {
+            var config = Tests.ConfigurationBackup.ConfigurationTests.Open(db.Dir, "localhost", db.Path);
+            // "localhost" makes the plan's database local to the page: "backup now" runs here.
+            config.AddPlan(new BackupPlan { Name = "integral", DatabaseServer = "localhost", DatabasePath = db.Path, BackupDir = db.Dir, PlanType = BackupType.Planar, MaxTrafficMmpiHours = 12 });
+            host = new BackupServiceHost(IPAddress.Loopback, 0, config, new DatabaseValidator());
+            host.Start();
+            db.Scalar("insert into INT_HOST (ID, HOSTNAME) values (1, @p0)", "127.0.0.1");
+            db.Scalar("insert into INT_APPRELATION (ID, APPID, HOSTID, PORT) values (1, @p0, 1, @p1)", (int)ApplicationType.BackupMaintenance, host.Port);
+            page = new DatabaseToolsFrame(db.Path, "localhost") { Dock = DockStyle.Fill };
+            form.Controls.Add(page);
+            form.Show();
+        }
+
+        private string Status => Ui.Field<Label>(page, "lblStatus").Text;
+
+        private void Connect()
+        {
+            page.InfoToControls();
+            Assert.True(Ui.Pump(() => Status == "Выполнено"), Status);
+        }
+
+        private Configuration ServiceConfiguration(string password)
+        {
+            using (var client = new BackupServiceClient($"grpc://127.0.0.1:{host.Port}"))
+            {
+                return client.GetConfiguration(password);
+            }
+        }
+
+        [Fact]
+        public void ShowsTheServicePlanAndAppliesChangedLimitsToTheService()
+        {
+            Connect();
+            var mmpiHours = Ui.Field<ComboBox>(page, "txtMaxTrafficMmpiHours");
+            Assert.Equal("12", mmpiHours.Text);
+
+            // A change of the MMPI traffic cleaning alone offers Apply. (Mono's drop-down lists raise no
+            // TextChanged when set, so the check box stands for the pair.)
+            mmpiHours.Text = "48";
+            var mmpiCleaning = Ui.Field<CheckBox>(page, "chbIsCleanTrafficMmpiByTimeEnabled");
+            mmpiCleaning.Checked = !mmpiCleaning.Checked;
+            Assert.True(Ui.Field<GroupBox>(page, "groupApply").Visible);
+            Ui.Field<ComboBox>(page, "txtMaxGraphHistoryMonths").Text = "6";
+            // The service echoes the new configuration; the page shows it on this thread, which must pump
+            // until then (the controller holds its lock meanwhile).
+            bool echoed = false;
+            Ui.Field<DatabaseToolsController>(page, "controller").Manager.OnDataCallBack += (sender, e) => echoed = true;
+            Ui.Click(page, "CdmApply_Click");
+            Assert.True(Ui.Pump(() => echoed));
+
+            var plan = ServiceConfiguration(string.Empty).GetPlan("integral");
+            Assert.Equal(48, plan.MaxTrafficMmpiHours);
+            Assert.Equal(mmpiCleaning.Checked, plan.IsCleanTrafficMmpiByTimeEnabled);
+            Assert.Equal(6, plan.MaxGraphHistoryMonths);
+        }
+
+        [Fact]
+        public void BackupNowOfTheLocalDatabaseLeavesABackupFile()
+        {
+            Connect();
+            using (new Ui())
+            {
+                Ui.Click(page, "btnCopyDbImmediately_Click");
+            }
+
+            Assert.Single(Directory.GetFiles(db.Dir, "integral *.FBK"));
+        }
+
+        [Fact]
+        public void WrongServicePasswordIsRefused()
+        {
+            var config = ServiceConfiguration(string.Empty);
+            config.Password = "secret";
+            using (var client = new BackupServiceClient($"grpc://127.0.0.1:{host.Port}"))
+            {
+                client.SetNewConfiguration(config);
+            }
+
+            page.InfoToControls();
+            Assert.True(Ui.Pump(() => Status == "Ошибка соединения"), Status);
+
+            // Reloading asks for the code; a wrong one is refused.
+            using (var ui = new Ui(form => { Ui.Field<TextBox>(form, "txtPassword").Text = "wrong"; form.DialogResult = DialogResult.OK; }))
+            {
+                Assert.Throws<WrongPasswordException>(() => Ui.Click(page, "CdmCancel_Click"));
+                Assert.Equal(0, ui.Unanswered);
+            }
+        }
+
+        [Fact]
+        public void PurgeButtonsEmptyTheirTables()
+        {
+            db.Scalar("insert into INT_TRAFFIC_PRO_ROUTERS (ROUTER_ID) values (1)");
+            db.Scalar("insert into INT_TRAFFIC_PRO (ROUTER_ID, RECORD_TIME) values (1, current_timestamp)");
+            db.Scalar("insert into INT_STATES (DEVICE_ID, STATE_TIME, STATE_VALUE) values (1, current_timestamp, 1.5)");
+            db.Scalar("insert into INT_GRAPH_HISTORY (NODE_ID, RECORD_TIME) values (1, current_timestamp)");
+            db.Scalar("insert into INT_MMPI_GRAPH_HISTORY (NODE_ID, RECORD_TIME) values (1, current_timestamp)");
+
+            // Each button asks first; the states' script also clears tables of old layouts that a new
+            // database lacks, which is logged and passed over.
+            using (new Ui(Ui.Answer(DialogResult.OK), Ui.Answer(DialogResult.OK), Ui.Answer(DialogResult.OK), Ui.Answer(DialogResult.OK)))
+            {
+                Ui.Click(page, "btnDelTrafficPRO_Click");
+                Ui.Click(page, "btnDeleteStates_Click");
+                Ui.Click(page, "btnDeleteGraphHistory_Click");
+                Ui.Click(page, "btnDelTrafficMmpi_Click");
+            }
+
+            foreach (var table in new[] { "INT_TRAFFIC_PRO", "INT_TRAFFIC_PRO_ROUTERS", "INT_STATES", "INT_GRAPH_HISTORY", "INT_MMPI_GRAPH_HISTORY" })
+            {
+                Assert.Equal(0, db.Count(table));
+            }
+        }
+
+        public void Dispose()
+        {
+            if (Ui.Field<DatabaseToolsController>(page, "controller") != null)
+            {
+                bool cancel = false;
+                page.BeforeFinalize(ref cancel);
+            }
+            form.Close();
+            form.Dispose();
+            host.Dispose();
+            db.Dispose();
+        }
+    }
+}
