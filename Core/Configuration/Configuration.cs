@@ -17,6 +17,23 @@ namespace Telvanor.Configuration {
     /// </summary>
     public static Configuration Instance { get; } = new Configuration();
 
+    /// <summary>
+    /// Вид файла настроек программы.
+    /// </summary>
+    public static ConfigFileType ConfigurationFileType { get; set; }
+
+    /// <summary>
+    /// Группа программ для вида файла настроек: имя общей папки их журналов и данных.
+    /// </summary>
+    public static string GetProgramGroup() {
+      switch ( ConfigurationFileType ) {
+        case ConfigFileType.StreletzIntegral:
+          return "Ixrevan-Integral";
+        default:
+          return ConfigurationFileType.ToString();
+      }
+    }
+
     private Configuration() {
       try {
         var settings = ConfigurationManager.AppSettings;
