@@ -21,6 +21,14 @@ if ! command -v fbguard >/dev/null && [ ! -x /usr/sbin/fbguard ]; then
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq firebird3.0-server firebird3.0-utils >/dev/null
 fi
 fb_up() { (exec 3<>/dev/tcp/127.0.0.1/3050) 2>/dev/null; }
+# Plans read from the backup service's config.conf name the database server by this machine's name, which may
+# resolve to its network address: Firebird listens on all interfaces, not on localhost only (Debian's setting).
+conf=/etc/firebird/3.0/firebird.conf
+if grep -q '^RemoteBindAddress = localhost' "$conf"; then
+  sed -i 's/^RemoteBindAddress = localhost/#&/' "$conf"
+  pkill -x fbguard || true; pkill -x firebird || true
+  for _ in $(seq 20); do fb_up || break; sleep 0.5; done
+fi
 if ! fb_up; then
   mkdir -p /run/firebird3.0 && chown firebird: /run/firebird3.0
   su -s /bin/sh firebird -c "/usr/sbin/fbguard -daemon -forever"

@@ -23,8 +23,8 @@ namespace Tests.BackupService
         private static readonly TimeSpan wait = TimeSpan.FromSeconds(30);
 
         private readonly string dir = Path.Combine(Path.GetTempPath(), "backupsvc_" + Guid.NewGuid().ToString("N"));
-        private readonly BackupServiceHost host;
-        private readonly BackupServiceClient client;
+        private BackupServiceHost host;
+        private BackupServiceClient client;
         private readonly BlockingCollection<Configuration> pushed = new BlockingCollection<Configuration>();
 
         public BackupServiceTests()
@@ -32,6 +32,12 @@ namespace Tests.BackupService
             Directory.CreateDirectory(dir);
             CreateDatabase(DatabasePath);
 
+            StartService();
+        }
+
+        // As the service program starts: the configuration is read from config.conf with this machine's name.
+        private void StartService()
+        {
             var config = Tests.ConfigurationBackup.ConfigurationTests.Open(dir, Dns.GetHostName(), DatabasePath);
             host = new BackupServiceHost(IPAddress.Loopback, 0, config, new DatabaseValidator());
             host.Start();
@@ -80,6 +86,25 @@ namespace Tests.BackupService
             Assert.True(restored.TryTake(out restoreResult, wait));
             Assert.False(restoreResult.Error);
             Assert.Equal(42, ReadValue(RestoredPath));
+        }
+
+        [Fact]
+        public void AfterARestartAPlanReadFromConfigConfIsBackedUp()
+        {
+            var config = client.GetConfiguration(string.Empty);
+            config.AddPlan(NewPlan(DatabasePath));
+            client.SetNewConfiguration(config);
+            Assert.True(pushed.TryTake(out _, wait));
+            client.Dispose();
+            host.Dispose();
+
+            // The plan read back from config.conf names the database server by this machine's name.
+            StartService();
+            Assert.Equal(Dns.GetHostName(), client.GetConfiguration(string.Empty).GetPlan("integral").DatabaseServer);
+            client.ForceBackup("integral");
+            Assert.True(pushed.TryTake(out var received, wait));
+            Assert.Equal(global::ConfigurationBackup.CommonBackup.BackupResult.Success, received.GetPlan("integral").LastBackupResult);
+            Assert.Single(Directory.GetFiles(dir, "integral *.FBK"));
         }
 
         [Fact]
