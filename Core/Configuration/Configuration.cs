@@ -43,6 +43,13 @@ namespace Telvanor.Configuration {
     }
 
     /// <summary>
+    /// Значение логического параметра; defaultValue, если он не задан или не true/false.
+    /// </summary>
+    public bool GetBoolParameter( string name, bool defaultValue ) {
+      return bool.TryParse( GetParameter( name ), out var value ) ? value : defaultValue;
+    }
+
+    /// <summary>
     /// Задает параметр на время работы программы (для программ, получающих настройку не из файла,
     /// например адрес сервера, запущенного ими на свободном порту).
     /// </summary>

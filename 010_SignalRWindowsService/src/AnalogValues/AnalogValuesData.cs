@@ -1,5 +1,5 @@
 using System;
-using Argus.StreletzIntegral.Api.Types;
+using Telvanor.StreletzIntegral.Api.Types;
 using Newtonsoft.Json;
 
 namespace SignalRWindowsService.AnalogValues

@@ -1,6 +1,6 @@
 using Aga.Controls.Tree;
-using Argus.Configuration;
-using Argus.StreletzIntegral.Api.Types;
+using Telvanor.Configuration;
+using Telvanor.StreletzIntegral.Api.Types;
 using DataManager;
 using DataManager.Events;
 using Engine;

@@ -1,4 +1,4 @@
-using Argus.StreletzIntegral.Api.Types;
+using Telvanor.StreletzIntegral.Api.Types;
 using System;
 
 namespace SignalRWindowsService.Common

@@ -504,7 +504,7 @@ namespace SignalRWindowsService.Common
         /// </summary>
         /// <param name="analogValuesList">Каноническая информация об аналоговых данных</param>
         /// <returns>Массив конвертированных объектов</returns>
-        public static AnalogValuesInfo[] ConvertAnalogValuesDataToAnalogValsInfo(IEnumerable<AnalogValuesData> analogValuesList)
+        public static AnalogValuesInfo[] ConvertAnalogValuesDataToAnalogValsInfo(this IEnumerable<AnalogValuesData> analogValuesList)
         {
             try
             { 
@@ -525,7 +525,7 @@ namespace SignalRWindowsService.Common
         /// </summary>
         /// <param name="analogValuesList">Каноническая информация об аналоговых данных</param>
         /// <returns>Массив конвертированных объектов</returns>
-        public static AnalogValuesState[] ConvertAnalogValuesDataToAnalogValsState(IEnumerable<AnalogValuesData> analogValuesList)
+        public static AnalogValuesState[] ConvertAnalogValuesDataToAnalogValsState(this IEnumerable<AnalogValuesData> analogValuesList)
         {
             try 
             { 

@@ -2,7 +2,7 @@ namespace SignalRWindowsService.GeoData
 {
     #region
 
-    using Argus.StreletzIntegral.Api.Types;
+    using Telvanor.StreletzIntegral.Api.Types;
     using DataManager;
     using DataManager.Events;
     using Engine;
@@ -21,7 +21,7 @@ namespace SignalRWindowsService.GeoData
     using Core.Managment;
     using Hubs;
     using Core.SApi;
-    using Geodata = Argus.StreletzIntegral.Api.Types.Geodata;
+    using Geodata = Telvanor.StreletzIntegral.Api.Types.Geodata;
 
     #endregion
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Argus.StreletzIntegral.Api.Types;
+using Telvanor.StreletzIntegral.Api.Types;
 using Core.Common;
 using Core.SApi;
 using Microsoft.AspNet.SignalR;

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Argus.StreletzIntegral.Api.Constants;
-using Argus.StreletzIntegral.Api.Types;
+using Telvanor.StreletzIntegral.Api.Constants;
+using Telvanor.StreletzIntegral.Api.Types;
+using CommadResults = Telvanor.StreletzIntegral.Api.Types.CommadResults;
 using Core.Attributes;
 using Microsoft.AspNet.SignalR;
 using Microsoft.AspNet.SignalR.Hubs;
