@@ -56,9 +56,13 @@ namespace SignalRWindowsService.Common
             return conIdAllowedEvents.ContainsKey(connectionId);
         }
 
+        /// <summary>
+        /// Заносит подключение проверенного пользователя; подписки хабов одного подключения объединяются
+        /// </summary>
         internal static void AddConnection(string connectionId, IEnumerable<string> events, IEnumerable<Guid> allowedObjectGuids)
         {
-            conIdAllowedEvents[connectionId] = events.Select(e => e.ToLower()).ToList();
+            var names = events.Select(e => e.ToLower()).ToList();
+            conIdAllowedEvents.AddOrUpdate(connectionId, names, (key, old) => old.Union(names).ToList());
             conIdAllowedObjectGuids[connectionId] = allowedObjectGuids.ToList();
         }
 
