@@ -12,15 +12,12 @@ namespace SignalRWindowsService
     /// </summary>
     public class Startup
     {
-        /// <summary>Адрес, на котором служба принимает клиентов, если параметр ListenUrl не задан</summary>
-        private const string DefaultListenUrl = "http://127.0.0.1:8080/";
-
         /// <summary>
-        /// Запускает службу на адресе из параметра ListenUrl. Dispose результата останавливает ее.
+        /// Запускает службу на адресе из параметра ListenUrl (App.config). Dispose результата останавливает ее.
         /// </summary>
         public static IDisposable Start()
         {
-            return WebApp.Start<Startup>(Telvanor.Configuration.Configuration.Instance.GetParameter("ListenUrl") ?? DefaultListenUrl);
+            return WebApp.Start<Startup>(Telvanor.Configuration.Configuration.Instance.GetParameter("ListenUrl"));
         }
 
         public void Configuration(IAppBuilder app)
