@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Concurrent;
 using System.Configuration;
+using System.IO;
 using System.Reflection;
 using log4net;
 
@@ -48,6 +50,14 @@ namespace Telvanor.Configuration {
     }
 
     /// <summary>
+    /// Папка баз данных по умолчанию: параметр DatabaseDirDefault, иначе Ixrevan-Integral\Database
+    /// в общей папке данных программ.
+    /// </summary>
+    public static string DatabaseDirDefault =>
+      Instance.GetParameter( nameof(DatabaseDirDefault) )
+      ?? Path.Combine( Environment.GetFolderPath( Environment.SpecialFolder.CommonApplicationData ), "Ixrevan-Integral", "Database" );
+
+    /// <summary>
     /// Системные настройки.
     /// </summary>
     public ISystemConfiguration SystemConfiguration { get; }
@@ -57,6 +67,13 @@ namespace Telvanor.Configuration {
     /// </summary>
     public string GetParameter( string name ) {
       return parameters.TryGetValue( name, out var value ) ? value : null;
+    }
+
+    /// <summary>
+    /// Значение логического параметра; defaultValue, если он не задан или не true/false.
+    /// </summary>
+    public bool GetBoolParameter( string name, bool defaultValue ) {
+      return bool.TryParse( GetParameter( name ), out var value ) ? value : defaultValue;
     }
 
     /// <summary>
