@@ -40,6 +40,12 @@ namespace DatabaseManager {
     public object Validator { get; set; }
 
     /// <summary>
+    /// Записывать ли в базу данных локализацию по умолчанию при подключении. Локализаций в базе данных
+    /// этой программы нет (см. Localization.LocString), поэтому записывать нечего.
+    /// </summary>
+    public bool SetDefaultLocalizationItem { get; set; }
+
+    /// <summary>
     /// Настройки из db.xml; первое подключение списка - основное.
     /// </summary>
     public DbConfiguration Settings { get; private set; } = new DbConfiguration();

@@ -2,6 +2,7 @@
 // server over the connection of CommonARM.ListenerManager as lines
 //   command CommandGuid=G CommandToken=G ObjectsFor=G,G CommandArgsTemplate="a,b"
 //   macro Guid=G
+//   apply CommandToken=G   (apply the configuration)
 // and their results come back as "result" lines.
 using System;
 using System.Linq;
@@ -38,6 +39,15 @@ namespace CommonARM.SWExchange
         public bool ExecuteMacro(Guid macroGuid)
         {
             return Send("macro Guid=" + macroGuid);
+        }
+
+        /// <summary>
+        /// Просит сервер применить конфигурацию; результат придет с меткой <paramref name="commandToken"/>.
+        /// false, если соединения с сервером нет.
+        /// </summary>
+        public bool ApplyConfiguration(Guid commandToken)
+        {
+            return Send("apply CommandToken=" + commandToken);
         }
 
         private static bool Send(string line)

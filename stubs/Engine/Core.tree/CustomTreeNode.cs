@@ -132,6 +132,13 @@ namespace Core.tree
     }
 
     /// <summary>
+    /// Узел группы реле.
+    /// </summary>
+    public class RelayGroupTreeNode : CustomTreeNode
+    {
+    }
+
+    /// <summary>
     /// Узел радиорасширителя (приемника радиоустройств).
     /// </summary>
     public class StreletcProRRITreeNode : CustomTreeNode

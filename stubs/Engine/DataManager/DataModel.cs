@@ -1,22 +1,12 @@
 // Stand-in for the engine platform's data model (DataManager). DataModel keeps the configuration tree of the
-// loaded project, the current state vectors and geodata of its objects; Engine.DataController reads them.
-// A project is an XML file a person writes (see README):
-//   <Project>
-//     <SystemTreeNode Kind="Система" Guid="..." Number="1">
-//       <SegmentTreeNode Kind="Сегмент" Guid="..." Number="1" Uid="00A1" FirmwareVersion="2.1">
-//         <LonPartitionTreeNode Kind="Раздел" Guid="..." Number="1" Mask="FIRE=Пожар;NORMAL=" />
-//   ...
-// The element is the node's class (Core.tree), Kind the kind of its data (Engine.DevFactory), Mask the events
-// it may report (with their labels); Guid, CustomKey, CustomName and NodeImageKey belong to the node and every
-// other attribute to its data (Number, Type, SubType, TableID, PartitionNumber, DeviceNumber, ...).
+// loaded project (ProjectXml gives its form; the project is a file here, DatabaseDataModel adds the database),
+// the current state vectors and geodata of its objects; Engine.DataController reads and edits them.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Xml.Linq;
-using Core.Managment;
 using Core.tree;
 using DataManager.Events;
 using Engine;
@@ -48,7 +38,7 @@ namespace DataManager
 
         public event EventHandler<DataNodesAddEvent> NodeAdd;
 
-        internal IDictionary<Guid, CustomTreeNode> Nodes { get; private set; } = new Dictionary<Guid, CustomTreeNode>();
+        internal ConcurrentDictionary<Guid, CustomTreeNode> Nodes { get; private set; } = new ConcurrentDictionary<Guid, CustomTreeNode>();
 
         internal ConcurrentDictionary<Guid, BaseStateVector> States { get; } = new ConcurrentDictionary<Guid, BaseStateVector>();
 
@@ -67,16 +57,19 @@ namespace DataManager
             return File.ReadAllText(project);
         }
 
+        /// <summary>
+        /// Записывает текст проекта <paramref name="project"/>: здесь - в файл с этим путем.
+        /// </summary>
+        protected virtual void WriteProject(string project, string text)
+        {
+            File.WriteAllText(project, text);
+        }
+
         internal bool LoadProject(string project)
         {
             try
             {
-                var nodes = new Dictionary<Guid, CustomTreeNode>();
-                foreach (var element in XElement.Parse(ReadProject(project)).Elements())
-                {
-                    ReadNode(element, null, nodes);
-                }
-
+                var nodes = new ConcurrentDictionary<Guid, CustomTreeNode>(ProjectXml.Read(ReadProject(project)).ToDictionary(node => node.Guid));
                 Nodes = nodes;
                 state = default(DataModelStatus);
                 log.Info($"Проект {project}: {nodes.Count} объектов");
@@ -89,9 +82,23 @@ namespace DataManager
             }
         }
 
+        internal bool SaveProject(string project)
+        {
+            try
+            {
+                WriteProject(project, ProjectXml.Write(Nodes.Values));
+                return true;
+            }
+            catch (Exception e)
+            {
+                log.Error("Проект " + project + " не сохранен", e);
+                return false;
+            }
+        }
+
         internal void NewProject()
         {
-            Nodes = new Dictionary<Guid, CustomTreeNode>();
+            Nodes = new ConcurrentDictionary<Guid, CustomTreeNode>();
             state = default(DataModelStatus);
         }
 
@@ -102,53 +109,73 @@ namespace DataManager
             DataNew?.Invoke(this, new DataEvent { Reason = Nodes.Keys.ToList() });
         }
 
+        internal CustomTreeNode AddNode(Guid parentGuid, CustomInfo info)
+        {
+            var parent = Nodes[parentGuid];
+            var node = new CustomTreeNode { Guid = Guid.NewGuid(), Info = info, ParentNode = parent };
+            info.Node = node;
+            lock (parent.Children)
+            {
+                parent.Children.Add(node);
+            }
+
+            Nodes[node.Guid] = node;
+            NodeAdd?.Invoke(this, new DataNodesAddEvent { Guids = new List<DataNodeAdded> { new DataNodeAdded { NodeGuid = node.Guid } } });
+            return node;
+        }
+
+        internal void EditNode(Guid guid, CustomInfo info)
+        {
+            var node = Nodes[guid];
+            info.Node = node;
+            info.Managment = node.Info.Managment;
+            node.Info = info;
+            NodesEdit?.Invoke(this, new MultiDataEventArgs { Items = new Dictionary<Guid, object> { { guid, info } } });
+        }
+
+        internal void RemoveNode(Guid guid)
+        {
+            var node = Nodes[guid];
+            foreach (var removed in node.Descendants().Concat(new[] { node }).ToList())
+            {
+                Nodes.TryRemove(removed.Guid, out _);
+            }
+
+            if (node.ParentNode != null)
+            {
+                lock (node.ParentNode.Children)
+                {
+                    node.ParentNode.Children.Remove(node);
+                }
+            }
+        }
+
+        internal void MoveNode(Guid guid, Guid newParentGuid)
+        {
+            var node = Nodes[guid];
+            var parent = Nodes[newParentGuid];
+            if (node.ParentNode != null)
+            {
+                lock (node.ParentNode.Children)
+                {
+                    node.ParentNode.Children.Remove(node);
+                }
+            }
+
+            node.ParentNode = parent;
+            lock (parent.Children)
+            {
+                parent.Children.Add(node);
+            }
+
+            NodeLinksChanged?.Invoke(this, new DataEvent { ParentGuid = newParentGuid, Guid = guid, Reason = new[] { guid } });
+        }
+
         internal void ChangeState(BaseStateVector vector)
         {
             States[vector.NodeGuid] = vector;
             NodesStatesChanged?.Invoke(this, new StatesNodesChangeEventArgs { Items = new[] { vector } });
         }
 
-        private static void ReadNode(XElement element, CustomTreeNode parent, IDictionary<Guid, CustomTreeNode> nodes)
-        {
-            var nodeType = typeof(CustomTreeNode).Assembly.GetType("Core.tree." + element.Name.LocalName);
-            if (nodeType == null || !typeof(CustomTreeNode).IsAssignableFrom(nodeType))
-            {
-                throw new FormatException("Неизвестный узел " + element.Name.LocalName);
-            }
-
-            var kind = (string)element.Attribute("Kind");
-            var info = ApplicationManager.Instance.GetDevFactory().GetCustomInfoByKey(kind)
-                       ?? throw new FormatException("Неизвестный вид объекта " + kind);
-
-            var node = (CustomTreeNode)Activator.CreateInstance(nodeType);
-            node.Guid = Guid.NewGuid();
-            node.Info = info;
-            node.ParentNode = parent;
-            info.Node = node;
-
-            foreach (var attribute in element.Attributes().Where(a => a.Name != "Kind"))
-            {
-                if (attribute.Name == "Mask")
-                {
-                    info.Managment = new ItemManagment(attribute.Value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
-                        .Select(item => item.Split('='))
-                        .ToDictionary(item => (ManagmentItemEvent)Enum.Parse(typeof(ManagmentItemEvent), item[0].Trim()),
-                            item => item.Length > 1 ? item[1] : string.Empty));
-                }
-                else if (!Fields.TrySet(node, attribute.Name.LocalName, attribute.Value)
-                         && !Fields.TrySet(info, attribute.Name.LocalName, attribute.Value))
-                {
-                    throw new FormatException($"У {nodeType.Name} ({kind}) нет поля {attribute.Name}");
-                }
-            }
-
-            nodes.Add(node.Guid, node);
-            parent?.Children.Add(node);
-
-            foreach (var child in element.Elements())
-            {
-                ReadNode(child, node, nodes);
-            }
-        }
     }
 }

@@ -32,6 +32,22 @@ namespace Engine
         }
 
         /// <summary>
+        /// Сохраняет проект: "database" - в базу данных (DatabaseDataManager), иначе - в файл проекта с этим путем.
+        /// </summary>
+        public bool SaveProject(string project)
+        {
+            return model.SaveProject(project);
+        }
+
+        /// <summary>
+        /// Проект в виде файла проекта.
+        /// </summary>
+        public string GetProjectXml()
+        {
+            return ProjectXml.Write(model.Nodes.Values);
+        }
+
+        /// <summary>
         /// Пустой проект.
         /// </summary>
         public void NewProject(BuilderTypeEnum builderType, KsgTypeEnum ksgType, SystemTypeEnum systemType, ApplicationType applicationType)
@@ -55,12 +71,44 @@ namespace Engine
             return model.Nodes.TryGetValue(guid, out var node) ? node : null;
         }
 
-        internal IEnumerable<CustomTreeNode> GetNodes()
+        public IEnumerable<CustomTreeNode> GetAllNodes()
         {
             return model.Nodes.Values;
         }
 
         internal DataModel Model => model;
+
+        /// <summary>
+        /// Добавляет объект с данными <paramref name="info"/> под узел <paramref name="parentGuid"/>.
+        /// </summary>
+        public CustomTreeNode AddNode(object sender, Guid parentGuid, CustomInfo info)
+        {
+            return model.AddNode(parentGuid, info);
+        }
+
+        /// <summary>
+        /// Заменяет данные объекта (управление объекта остается прежним).
+        /// </summary>
+        public void EditNode(object sender, Guid guid, CustomInfo info)
+        {
+            model.EditNode(guid, info);
+        }
+
+        /// <summary>
+        /// Удаляет объект со всеми объектами под ним.
+        /// </summary>
+        public void RemoveNode(object sender, Guid guid)
+        {
+            model.RemoveNode(guid);
+        }
+
+        /// <summary>
+        /// Переносит объект под узел <paramref name="newParentGuid"/>.
+        /// </summary>
+        public void MoveNode(object sender, Guid guid, Guid newParentGuid)
+        {
+            model.MoveNode(guid, newParentGuid);
+        }
 
         public ICollection<SystemTreeNode> GetSystemTreeNodes()
         {

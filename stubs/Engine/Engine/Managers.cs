@@ -2,6 +2,7 @@
 // image store, the event manager and the event source interface.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Core.Events;
 using Core.tree;
@@ -39,6 +40,17 @@ namespace Engine
             { "Группа пользователей", typeof(HWUserGroup) },
             { "Группа системных пользователей", typeof(HWUserGroup) }
         };
+
+        /// <summary>
+        /// Известные виды объектов.
+        /// </summary>
+        public IEnumerable<string> GetKeys()
+        {
+            lock (kinds)
+            {
+                return kinds.Keys.ToList();
+            }
+        }
 
         /// <summary>
         /// Новые данные объекта этого вида; null, если вид неизвестен.

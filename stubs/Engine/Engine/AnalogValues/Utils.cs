@@ -59,7 +59,7 @@ namespace Engine.AnalogValues
         public static IDictionary<CustomTreeNode, List<CustomTreeNode>> GetAllAnalogDevices(ICollection<Guid> rrGuids)
         {
             var dc = ApplicationManager.Instance.GetDataController();
-            return dc.GetNodes().OfType<StreletcProRRITreeNode>()
+            return dc.GetAllNodes().OfType<StreletcProRRITreeNode>()
                 .Where(rr => rrGuids == null || rrGuids.Contains(rr.Guid))
                 .ToDictionary(rr => (CustomTreeNode)rr, rr => rr.Children.OfType<StreletcProChildTreeNode>().Cast<CustomTreeNode>().ToList());
         }
