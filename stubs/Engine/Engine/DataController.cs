@@ -71,9 +71,13 @@ namespace Engine
             return model.Nodes.TryGetValue(guid, out var node) ? node : null;
         }
 
+        /// <summary>
+        /// Все узлы в порядке дерева.
+        /// </summary>
         public IEnumerable<CustomTreeNode> GetAllNodes()
         {
-            return model.Nodes.Values;
+            return model.Nodes.Values.Where(node => node.ParentNode == null)
+                .SelectMany(root => new[] { root }.Concat(root.Descendants()));
         }
 
         internal DataModel Model => model;
