@@ -31,7 +31,7 @@ namespace Core.Managment
     {
         private readonly IDictionary<ManagmentItemEvent, string> allowedMask;
 
-        public ItemManagment(IDictionary<ManagmentItemEvent, string> allowedMask)
+        internal ItemManagment(IDictionary<ManagmentItemEvent, string> allowedMask)
         {
             this.allowedMask = allowedMask;
         }

@@ -104,7 +104,7 @@ namespace Engine
     /// </summary>
     public class StateVector
     {
-        public Guid NodeGuid { get; set; }
+        internal Guid NodeGuid { get; set; }
 
         public DateTime StateDateTime { get; set; }
 
