@@ -127,6 +127,13 @@ namespace SignalRWindowsService
             global::Engine.ApplicationManager.Instance.RegisterManagmentSweeper(SweeperType.ExtinguisherClient, new global::CommonARM.Management.Sweepers.ExtinguishersClientSweeper());
             global::Engine.ApplicationManager.Instance.RegisterManagmentSweeper(SweeperType.AccessAreaClient, new global::CommonARM.Management.Sweepers.AccessAreaClientSweeper());
             global::Engine.ApplicationManager.Instance.RegisterManagmentSweeper(SweeperType.DeviceClient, new global::CommonARM.Management.Sweepers.DeviceClientSweeper());
+            // GeoDataEngine subscribes to the tracker sweepers; unregistered, its constructor fails.
+            global::Engine.ApplicationManager.Instance.RegisterManagmentSweeper(SweeperType.TrackerMode, new ManagmentSweeper());
+            global::Engine.ApplicationManager.Instance.RegisterManagmentSweeper(SweeperType.TrackerVisibilityCondition, new ManagmentSweeper());
+            global::Engine.ApplicationManager.Instance.RegisterManagmentSweeper(SweeperType.TrackerGNSS, new ManagmentSweeper());
+            global::Engine.ApplicationManager.Instance.RegisterManagmentSweeper(SweeperType.TrackerBroadcastMode, new ManagmentSweeper());
+            global::Engine.ApplicationManager.Instance.RegisterManagmentSweeper(SweeperType.TrackerSignaling, new ManagmentSweeper());
+            global::Engine.ApplicationManager.Instance.RegisterManagmentSweeper(SweeperType.TrackerServiceModes, new ManagmentSweeper());
 
             log.Debug("Register InterAppExchangeClientWatcher...");
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using Engine;
 using Telvanor.StreletzIntegral.Api.Types;
 
 namespace SignalRWindowsService.Common

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Core.Managment;
 using Core.tree;
+using CustomEntities.Managment;
 using Engine;
 using Microsoft.AspNet.SignalR;
 using SignalRWindowsService.Common;

@@ -104,10 +104,11 @@ namespace DatabaseManager {
     }
 
     /// <summary>
-    /// Файлы отображения NHibernate; действуют после <see cref="ReConnect"/>.
+    /// Файлы отображения NHibernate; действуют после <see cref="ReConnect"/>. Уже зарегистрированный файл
+    /// (повторный запуск программы в том же процессе) не добавляется второй раз.
     /// </summary>
     public void RegisterMappingFiles( IEnumerable<FileMappingPair> files ) {
-      mappingFiles.AddRange( files );
+      mappingFiles.AddRange( files.Where( file => mappingFiles.All( known => known.FileName != file.FileName ) ) );
     }
 
     /// <summary>

@@ -1,0 +1,310 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Core.Configuration;
+using DbComparer.ScriptExecutor;
+using FirebirdSql.Data.FirebirdClient;
+using Microsoft.AspNet.SignalR.Client;
+using SignalRWindowsService.Common;
+using Telvanor.StreletzIntegral.Api.Types;
+using Telvanor.StreletzIntegral.Api.Types.CommadResults;
+using Xunit;
+
+namespace Tests.SignalRWindowsService
+{
+    // 010_SignalRWindowsService: the service started on loopback over the engine stand-in, a Firebird database that
+    // holds its project and the alarm server's address, and a stand-in alarm server (a TCP peer trading lines);
+    // web clients are the SignalR 2.4.2 client package.
+    [Collection("Engine")]
+    public class SignalRWindowsServiceTests : IDisposable
+    {
+        private const string SysGroup = "00000000-0000-4000-8000-000000000011";
+        private const string Operator = "00000000-0000-4000-8000-000000000012";
+        private const string Segment = "00000000-0000-4000-8000-000000000013";
+        private const string Partition = "00000000-0000-4000-8000-000000000014";
+        private const string RelayGroup = "00000000-0000-4000-8000-000000000015";
+        private const string Area = "00000000-0000-4000-8000-000000000016";
+
+        private const string Project = @"<Project>
+  <SystemTreeNode Kind='Система' Guid='00000000-0000-4000-8000-000000000010' Number='1'>
+    <CustomTreeNode Kind='Группа системных пользователей' Guid='" + SysGroup + @"' Number='1' Name='Операторы'>
+      <CustomTreeNode Kind='Пользователь' Guid='" + Operator + @"' Number='1' Name='Оператор' Login='operator' WebPassword='secret' />
+    </CustomTreeNode>
+    <SegmentTreeNode Kind='Сегмент' Guid='" + Segment + @"' Number='2'>
+      <LonPartitionTreeNode Kind='Раздел' Guid='" + Partition + @"' Number='1' />
+      <RelayGroupTreeNode Kind='Выход' Guid='" + RelayGroup + @"' Number='1' />
+    </SegmentTreeNode>
+    <CustomTreeNode Kind='Зона доступа' Guid='" + Area + @"' Number='1' />
+  </SystemTreeNode>
+</Project>";
+
+        private static readonly TimeSpan wait = TimeSpan.FromSeconds(10);
+
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "signalrsvc_" + Guid.NewGuid().ToString("N"));
+        private readonly string url;
+        private readonly string connectionString;
+        private readonly TcpListener alarmServer = new TcpListener(IPAddress.Loopback, 0);
+        private readonly BlockingCollection<string> fromService = new BlockingCollection<string>();
+        private readonly StreamWriter toService;
+        private readonly List<HubConnection> connections = new List<HubConnection>();
+        private IDisposable service;
+
+        public SignalRWindowsServiceTests()
+        {
+            Directory.CreateDirectory(dir);
+            alarmServer.Start();
+            // Beside the folder, not in it: the Firebird server writes the file as its own user.
+            var database = dir + ".fdb";
+            new ScriptExecutor(Scripts.db).CreateNewDatabase("127.0.0.1", database, 3050);
+            connectionString = new FbConnectionStringBuilder { DataSource = "127.0.0.1", Database = database, UserID = "SYSDBA", Password = "masterkey" }.ToString();
+            using (var connection = new FbConnection(connectionString))
+            {
+                connection.Open();
+                Execute(connection, "insert into INT_HOST (ID, HOSTNAME) values (1, @p)", "127.0.0.1");
+                Execute(connection, "insert into INT_APPRELATION (ID, APPID, HOSTID, PORT) values (1, 0, 1, @p)", ((IPEndPoint)alarmServer.LocalEndpoint).Port);
+                Execute(connection, "insert into INT_CONFIGURATION_ELEMENT (NAME, DATA) values ('project', @p)", Project);
+            }
+
+            var dbXml = Path.Combine(dir, "db.xml");
+            new DbConfiguration { Connections = { new DbConnectionSettings { Name = "main", ConnectionString = connectionString } } }.Save(dbXml);
+            url = "http://127.0.0.1:" + FreePort() + "/";
+            Telvanor.Configuration.Configuration.Instance.SetParameter("DbConfigurationFile", dbXml);
+            Telvanor.Configuration.Configuration.Instance.SetParameter("ListenUrl", url);
+
+            service = global::SignalRWindowsService.Startup.Start();
+
+            var accept = alarmServer.AcceptTcpClientAsync();
+            Assert.True(accept.Wait(wait));
+            var stream = accept.Result.GetStream();
+            toService = new StreamWriter(stream) { AutoFlush = true };
+            var reader = new StreamReader(stream);
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    for (var line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                        fromService.Add(line);
+                }
+                catch (IOException)
+                {
+                }
+                fromService.Add(null);
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            connections.ForEach(c => c.Dispose());
+            service?.Dispose();
+            CommonEngine.ResetInstance();
+            alarmServer.Stop();
+            FbConnection.ClearAllPools();
+            FbConnection.DropDatabase(connectionString);
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void ServiceStartsOnTheDatabaseAndStopsCleanly()
+        {
+            var (_, hub) = Connect("ConfiguratorHub", "secret", "");
+            Assert.Contains(hub.Invoke<List<Info>>("GetSegments", "").Result, s => s.ObjectGuid == Guid.Parse(Segment));
+
+            service.Dispose();
+            service = null;
+
+            Assert.Null(CommonEngine.Instance);
+            Assert.True(fromService.TryTake(out var line, wait));
+            Assert.Null(line);
+            Assert.ThrowsAny<Exception>(() => new HubConnection(url).Start().Wait());
+        }
+
+        [Fact]
+        public void CommonHubServesAnAllowedConnection()
+        {
+            var segmentPushes = new BlockingCollection<List<SegmentConnectionStateInfo>>();
+            var commandResults = new BlockingCollection<bool>();
+            var macroResults = new BlockingCollection<bool>();
+            var (_, hub) = Connect("CommonHub", "secret", "system,segment", proxy =>
+            {
+                proxy.On<List<SegmentConnectionStateInfo>>("broadcastSegmentConnectionState", segmentPushes.Add);
+                proxy.On<bool>("getExecuteCommandsResult", commandResults.Add);
+                proxy.On<bool>("getExecuteMacroResult", macroResults.Add);
+            });
+
+            toService.WriteLine($"segment Guid={Segment} IsStarted=true ConnectionError=false ConnectionWarning=false HardwareServerError=false");
+            Assert.True(segmentPushes.TryTake(out var pushed, wait));
+            Assert.Equal(Guid.Parse(Segment), pushed.Single().ObjectGuid);
+
+            var system = hub.Invoke<SystemConnectionStateInfo>("GetInitialSystemConState", "").Result;
+            Assert.StartsWith("Электронный ключ или Лицензия отсутствует", system.GuardantKeyState);
+            Assert.True(system.ServerConnectionState);
+            Assert.True(system.AreAllConnectionsNormal);
+            var segments = hub.Invoke<List<SegmentConnectionStateInfo>>("GetInitialSegmentConState", "").Result;
+            Assert.True(segments.Single(s => s.ObjectGuid == Guid.Parse(Segment)).IsStarted);
+
+            var command = new ExCommandContainer { CommandGuid = Guid.NewGuid(), ObjectsFor = new[] { Guid.Parse(Partition) }, CommandToken = Guid.NewGuid() };
+            hub.Invoke("ExecuteCommands", "", new[] { command }).Wait();
+            Assert.True(commandResults.TryTake(out var executed, wait));
+            Assert.True(executed);
+            Assert.Equal($"command CommandGuid={command.CommandGuid} CommandToken={command.CommandToken} ObjectsFor={Partition} CommandArgsTemplate=\"\"", NextLine());
+
+            var macro = Guid.NewGuid();
+            hub.Invoke("ExecuteMacro", "", macro).Wait();
+            Assert.True(macroResults.TryTake(out var started, wait));
+            Assert.True(started);
+            Assert.Equal("macro Guid=" + macro, NextLine());
+        }
+
+        [Fact]
+        public void CommonHubRefusesAConnectionWithAWrongPassword()
+        {
+            var commandResults = new BlockingCollection<bool>();
+            var macroResults = new BlockingCollection<bool>();
+            var (_, hub) = Connect("CommonHub", "wrong", "system,segment", proxy =>
+            {
+                proxy.On<bool>("getExecuteCommandsResult", commandResults.Add);
+                proxy.On<bool>("getExecuteMacroResult", macroResults.Add);
+            });
+
+            Assert.Null(hub.Invoke<SystemConnectionStateInfo>("GetInitialSystemConState", "").Result);
+            Assert.Null(hub.Invoke<List<SegmentConnectionStateInfo>>("GetInitialSegmentConState", "").Result);
+            hub.Invoke("ExecuteCommands", "", new[] { new ExCommandContainer { CommandGuid = Guid.NewGuid(), CommandToken = Guid.NewGuid() } }).Wait();
+            Assert.True(commandResults.TryTake(out var executed, wait));
+            Assert.False(executed);
+            hub.Invoke("ExecuteMacro", "", Guid.NewGuid()).Wait();
+            Assert.True(macroResults.TryTake(out var started, wait));
+            Assert.False(started);
+            Assert.False(fromService.TryTake(out _, TimeSpan.FromSeconds(1)));
+        }
+
+        [Fact]
+        public void ConfiguratorHubEditsUsersAndGroups()
+        {
+            var (_, hub) = Connect("ConfiguratorHub", "secret", "");
+            var token = Guid.NewGuid();
+
+            var sysGroup = hub.Invoke<ApiAddCommandResult>("AddSysUserGroup", "", token, new UserGroupInfo { Description = "Охрана", Number = 2, AllowPartitions = new List<Guid> { Guid.Parse(Partition) }, AllowRelayGroups = new List<Guid>() }).Result;
+            Assert.Equal(CommandResultEnum.Success, sysGroup.Result);
+            Assert.Equal(token, sysGroup.CommandToken);
+            var readGroup = hub.Invoke<List<UserGroupInfo>>("GetSysUserGroups", "").Result.Single(g => g.ObjectGuid == sysGroup.ObjectGuid);
+            Assert.Equal("Охрана", readGroup.Description);
+            Assert.Equal(new[] { Guid.Parse(Partition) }, readGroup.AllowPartitions);
+
+            var user = hub.Invoke<ApiAddCommandResult>("AddUser", "", token, sysGroup.ObjectGuid, new UserInfo { Description = "Иванов", Number = 7, Login = "ivanov", WebPassword = "pw" }).Result;
+            Assert.Equal(CommandResultEnum.Success, user.Result);
+            var readUser = hub.Invoke<List<UserInfo>>("GetSysUsers", "", sysGroup.ObjectGuid).Result.Single();
+            Assert.Equal(user.ObjectGuid, readUser.ObjectGuid);
+            Assert.Equal("ivanov", readUser.Login);
+            Assert.Equal("*******", readUser.WebPassword);
+
+            Assert.Equal(CommandResultEnum.Success, hub.Invoke<ApiBaseCommandResult>("UpdateUser", "", token, user.ObjectGuid, new UserInfo { ObjectGuid = user.ObjectGuid, Description = "Петров", Number = 7, Login = "petrov" }).Result.Result);
+            Assert.Equal("petrov", hub.Invoke<List<UserInfo>>("GetSysUsers", "", sysGroup.ObjectGuid).Result.Single().Login);
+            Assert.Equal(CommandResultEnum.Success, hub.Invoke<ApiBaseCommandResult>("UpdateUserGroup", "", token, sysGroup.ObjectGuid, new UserGroupInfo { ObjectGuid = sysGroup.ObjectGuid, Description = "Смена", AllowPartitions = new List<Guid>(), AllowRelayGroups = new List<Guid> { Guid.Parse(RelayGroup) } }).Result.Result);
+            readGroup = hub.Invoke<List<UserGroupInfo>>("GetSysUserGroups", "").Result.Single(g => g.ObjectGuid == sysGroup.ObjectGuid);
+            Assert.Equal("Смена", readGroup.Description);
+            Assert.Equal(new[] { Guid.Parse(RelayGroup) }, readGroup.AllowRelayGroups);
+
+            var segmentGroup = hub.Invoke<ApiAddCommandResult>("AddSegmentGroup", "", token, Guid.Parse(Segment), new UserGroupInfo { Description = "Сегмент", AllowPartitions = new List<Guid>(), AllowRelayGroups = new List<Guid>() }).Result;
+            Assert.Equal(segmentGroup.ObjectGuid, hub.Invoke<List<UserGroupInfo>>("GetSegmentUserGroups", "", Guid.Parse(Segment)).Result.Single().ObjectGuid);
+            Assert.Equal(CommandResultEnum.Success, hub.Invoke<ApiBaseCommandResult>("MoveUser", "", token, user.ObjectGuid, segmentGroup.ObjectGuid).Result.Result);
+            Assert.Empty(hub.Invoke<List<UserInfo>>("GetSysUsers", "", sysGroup.ObjectGuid).Result);
+            Assert.Equal(user.ObjectGuid, hub.Invoke<List<UserInfo>>("GetSegmentUsers", "", segmentGroup.ObjectGuid).Result.Single().ObjectGuid);
+
+            Assert.Equal(CommandResultEnum.Success, hub.Invoke<ApiBaseCommandResult>("DeleteUser", "", token, user.ObjectGuid).Result.Result);
+            Assert.Empty(hub.Invoke<List<UserInfo>>("GetSegmentUsers", "", segmentGroup.ObjectGuid).Result);
+            Assert.Equal(CommandResultEnum.Success, hub.Invoke<ApiBaseCommandResult>("DeleteGroup", "", token, sysGroup.ObjectGuid).Result.Result);
+            Assert.DoesNotContain(hub.Invoke<List<UserGroupInfo>>("GetSysUserGroups", "").Result, g => g.ObjectGuid == sysGroup.ObjectGuid);
+        }
+
+        [Fact]
+        public void ConfiguratorHubReportsACommandOnAMissingObjectAsAnError()
+        {
+            var (_, hub) = Connect("ConfiguratorHub", "secret", "");
+
+            var deleted = hub.Invoke<ApiBaseCommandResult>("DeleteUser", "", Guid.NewGuid(), Guid.Parse(SysGroup)).Result;
+            Assert.Equal(CommandResultEnum.Error, deleted.Result);
+            Assert.NotEmpty(deleted.ErrorMessage);
+            Assert.Single(hub.Invoke<List<UserInfo>>("GetSysUsers", "", Guid.Parse(SysGroup)).Result);
+        }
+
+        [Fact]
+        public void ConfiguratorHubListsTheConfiguration()
+        {
+            var (_, hub) = Connect("ConfiguratorHub", "secret", "");
+
+            Assert.Equal(Guid.Parse(Segment), hub.Invoke<List<Info>>("GetSegments", "").Result.Single().ObjectGuid);
+            Assert.Equal(Guid.Parse(Partition), hub.Invoke<List<Info>>("GetPartitions", "", Guid.Parse(Segment)).Result.Single().ObjectGuid);
+            Assert.Equal(Guid.Parse(RelayGroup), hub.Invoke<List<Info>>("GetRelayGroups", "", Guid.Parse(Segment)).Result.Single().ObjectGuid);
+            Assert.Equal(Guid.Parse(Area), hub.Invoke<List<Info>>("GetAccessAreas", "").Result.Single().ObjectGuid);
+            Assert.Equal("Оператор", hub.Invoke<List<UserInfo>>("GetSysUsers", "", Guid.Parse(SysGroup)).Result.Single().Description);
+            Assert.Contains(hub.Invoke<List<ExportedKeyInfo>>("GetConfigurationTypes", "").Result, k => k.Key == "Пользователь");
+            Assert.Contains(Operator, hub.Invoke<string>("GetXmlConfiguration", "").Result);
+        }
+
+        [Fact]
+        public void ConfiguratorHubAppliesAndSavesTheSystem()
+        {
+            var applied = new BlockingCollection<ApiCommandTokenResult>();
+            var (_, hub) = Connect("ConfiguratorHub", "secret", "", proxy => proxy.On<ApiCommandTokenResult>("OnApplySystem", applied.Add));
+            var token = Guid.NewGuid();
+
+            Assert.True(hub.Invoke<bool>("ApplySystem", "", token).Result);
+            Assert.Equal("apply CommandToken=" + token, NextLine());
+            Assert.False(applied.TryTake(out _, TimeSpan.FromSeconds(1)));
+            var commandGuid = Guid.NewGuid();
+            toService.WriteLine($"result CommandToken={token} CommandGuid={commandGuid} Result=1 ErrorMessage=\"нет связи\"");
+            Assert.True(applied.TryTake(out var result, wait));
+            Assert.Equal(token, result.CommandToken);
+            Assert.Equal(commandGuid, result.CommandGuid);
+            Assert.Equal(CommandResultEnum.Error, result.Result);
+            Assert.Equal("нет связи", result.ErrorMessage);
+
+            var group = hub.Invoke<ApiAddCommandResult>("AddSysUserGroup", "", token, new UserGroupInfo { Description = "Новая", AllowPartitions = new List<Guid>(), AllowRelayGroups = new List<Guid>() }).Result;
+            Assert.True(hub.Invoke<bool>("SaveSystem", "", token).Result);
+            using (var connection = new FbConnection(connectionString))
+            using (var command = new FbCommand("select DATA from INT_CONFIGURATION_ELEMENT where NAME = 'project'", connection))
+            {
+                connection.Open();
+                Assert.Contains(group.ObjectGuid.ToString(), (string)command.ExecuteScalar());
+            }
+        }
+
+        private (HubConnection, IHubProxy) Connect(string hubName, string password, string events, Action<IHubProxy> subscribe = null)
+        {
+            var connection = new HubConnection(url, new Dictionary<string, string> { { "login", "operator" }, { "password", password }, { "events", events } });
+            connections.Add(connection);
+            var proxy = connection.CreateHubProxy(hubName);
+            subscribe?.Invoke(proxy);
+            Assert.True(connection.Start().Wait(wait));
+            return (connection, proxy);
+        }
+
+        private string NextLine()
+        {
+            Assert.True(fromService.TryTake(out var line, wait));
+            return line;
+        }
+
+        private static void Execute(FbConnection connection, string sql, object value)
+        {
+            using (var command = new FbCommand(sql, connection))
+            {
+                command.Parameters.AddWithValue("@p", value);
+                command.ExecuteNonQuery();
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+}
