@@ -208,9 +208,13 @@ namespace Engine
         public void CheckAppRegParams()
         {
             var keyState = listenerManager?.GetBeastState();
-            if (keyState == PandaStates.NotFind || keyState == PandaStates.NeedUpdate)
+            if (keyState == PandaStates.NotFind)
             {
-                log.Warn($"Электронный ключ: {keyState}");
+                log.Warn("Электронный ключ не найден");
+            }
+            else if (keyState == PandaStates.NeedUpdate)
+            {
+                log.Warn("Лицензию в электронном ключе надо обновить");
             }
         }
 
