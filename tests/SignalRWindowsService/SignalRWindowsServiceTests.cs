@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -28,15 +29,24 @@ namespace Tests.SignalRWindowsService
         private const string Partition = "00000000-0000-4000-8000-000000000014";
         private const string RelayGroup = "00000000-0000-4000-8000-000000000015";
         private const string Area = "00000000-0000-4000-8000-000000000016";
+        private const string Receiver = "00000000-0000-4000-8000-000000000017";
+        private const string Sensor = "00000000-0000-4000-8000-000000000018";
+        private const string NewSensor = "00000000-0000-4000-8000-000000000019";
+        private const string Tracker = "00000000-0000-4000-8000-00000000001a";
 
         private const string Project = @"<Project>
   <SystemTreeNode Kind='Система' Guid='00000000-0000-4000-8000-000000000010' Number='1'>
     <CustomTreeNode Kind='Группа системных пользователей' Guid='" + SysGroup + @"' Number='1' Name='Операторы'>
-      <CustomTreeNode Kind='Пользователь' Guid='" + Operator + @"' Number='1' Name='Оператор' Login='operator' WebPassword='secret' />
+      <CustomTreeNode Kind='Пользователь' Guid='" + Operator + @"' Number='1' Name='Оператор' Login='operator' WebPassword='secret'
+        AllowDevices='" + Partition + ";" + Sensor + ";" + NewSensor + @"' />
     </CustomTreeNode>
     <SegmentTreeNode Kind='Сегмент' Guid='" + Segment + @"' Number='2'>
       <LonPartitionTreeNode Kind='Раздел' Guid='" + Partition + @"' Number='1' />
       <RelayGroupTreeNode Kind='Выход' Guid='" + RelayGroup + @"' Number='1' />
+      <StreletcProRRITreeNode Kind='Устройство' Guid='" + Receiver + @"' Number='5'>
+        <StreletcProChildTreeNode Kind='Радиоустройство' Guid='" + Sensor + @"' Number='1' TableID='1' PartitionNumber='1' AnalogTypes='Дым' />
+      </StreletcProRRITreeNode>
+      <CustomTreeNode Kind='Устройство' Guid='" + Tracker + @"' Number='6' Mask='WarningFire=;Break=' />
     </SegmentTreeNode>
     <CustomTreeNode Kind='Зона доступа' Guid='" + Area + @"' Number='1' />
   </SystemTreeNode>
@@ -49,6 +59,7 @@ namespace Tests.SignalRWindowsService
         private readonly string connectionString;
         private readonly TcpListener alarmServer = new TcpListener(IPAddress.Loopback, 0);
         private readonly BlockingCollection<string> fromService = new BlockingCollection<string>();
+        private readonly TcpClient alarmLink;
         private readonly StreamWriter toService;
         private readonly List<HubConnection> connections = new List<HubConnection>();
         private IDisposable service;
@@ -79,7 +90,8 @@ namespace Tests.SignalRWindowsService
 
             var accept = alarmServer.AcceptTcpClientAsync();
             Assert.True(accept.Wait(wait));
-            var stream = accept.Result.GetStream();
+            alarmLink = accept.Result;
+            var stream = alarmLink.GetStream();
             toService = new StreamWriter(stream) { AutoFlush = true };
             var reader = new StreamReader(stream);
             new System.Threading.Thread(() =>
@@ -271,6 +283,116 @@ namespace Tests.SignalRWindowsService
                 connection.Open();
                 Assert.Contains(group.ObjectGuid.ToString(), (string)command.ExecuteScalar());
             }
+        }
+
+        [Fact]
+        public void SegmentChangePushesSegmentAndSystemState()
+        {
+            var segmentPushes = new BlockingCollection<List<SegmentConnectionStateInfo>>();
+            var systemPushes = new BlockingCollection<SystemConnectionStateInfo>();
+            Connect("CommonHub", "secret", "system,segment", proxy =>
+            {
+                proxy.On<List<SegmentConnectionStateInfo>>("broadcastSegmentConnectionState", segmentPushes.Add);
+                proxy.On<SystemConnectionStateInfo>("broadcastSystemConnectionState", systemPushes.Add);
+            });
+
+            toService.WriteLine($"segment Guid={Segment} IsStarted=true ConnectionError=true ConnectionWarning=false HardwareServerError=false ErrorMessage=\"нет линии\"");
+            Assert.True(segmentPushes.TryTake(out var segments, wait));
+            var segment = segments.Single();
+            Assert.Equal(Guid.Parse(Segment), segment.ObjectGuid);
+            Assert.True(segment.DeviceConnectionError);
+            Assert.Equal("нет линии", segment.ErrorMessage);
+            Assert.True(systemPushes.TryTake(out var system, wait));
+            Assert.StartsWith("Электронный ключ или Лицензия отсутствует", system.GuardantKeyState);
+            Assert.True(system.ServerConnectionState);
+            Assert.False(system.AreAllConnectionsNormal);
+            Assert.EndsWith(" - нет линии", system.StatusText);
+        }
+
+        [Fact]
+        public void LostServerConnectionPushesSystemState()
+        {
+            var systemPushes = new BlockingCollection<SystemConnectionStateInfo>();
+            Connect("CommonHub", "secret", "system", proxy => proxy.On<SystemConnectionStateInfo>("broadcastSystemConnectionState", systemPushes.Add));
+            toService.WriteLine($"segment Guid={Segment} IsStarted=true ConnectionError=false ConnectionWarning=false HardwareServerError=false");
+            Assert.True(systemPushes.TryTake(out var connected, wait));
+            Assert.True(connected.AreAllConnectionsNormal);
+
+            alarmLink.Client.Shutdown(SocketShutdown.Both);
+            Assert.True(systemPushes.TryTake(out var lost, wait));
+            Assert.False(lost.ServerConnectionState);
+            Assert.False(lost.AreAllConnectionsNormal);
+            Assert.EndsWith("SystemServerConnectionError", lost.StatusText);
+        }
+
+        [Fact]
+        public void ServerTimeArrivesWhileTheEngineRuns()
+        {
+            var times = new BlockingCollection<string>();
+            Connect("CommonHub", "secret", "servertime", proxy => proxy.On<string>("broadcastServerTime", times.Add));
+
+            Assert.True(times.TryTake(out var time, wait));
+            Assert.InRange(DateTime.Parse(time, CultureInfo.InvariantCulture), DateTime.Now.AddMinutes(-1), DateTime.Now);
+        }
+
+        [Fact]
+        public void HardwareEventReachesOnlyASubscribedConnection()
+        {
+            var subscribed = new BlockingCollection<EventInfo[]>();
+            var other = new BlockingCollection<EventInfo[]>();
+            Connect("GeoDataHub", "secret", "eventinfo", proxy => proxy.On<EventInfo[]>("broadcastEventInfoItems", subscribed.Add));
+            Connect("GeoDataHub", "secret", "statemodifymanage", proxy => proxy.On<EventInfo[]>("broadcastEventInfoItems", other.Add));
+
+            toService.WriteLine($"event SegmentGuid={Segment} EventType=12 Restored=false PartitionNumber=1 EventDescriptionKey=@+Пожар");
+            Assert.True(subscribed.TryTake(out var events, wait));
+            var fire = events.Single();
+            Assert.Equal("Пожар", fire.EventDescription);
+            Assert.Equal("red", fire.Color);
+            Assert.Equal(Guid.Parse(Partition), fire.PartitionGuid);
+            Assert.False(other.TryTake(out _, TimeSpan.FromSeconds(2)));
+        }
+
+        [Fact]
+        public void ManagementConditionChangePushesObjectState()
+        {
+            var states = new BlockingCollection<List<State>>();
+            Connect("GeoDataHub", "secret", "statemodifymanage", proxy => proxy.On<List<State>>("broadcastObjectStateItems", states.Add));
+
+            toService.WriteLine($"condition Sweeper=TrackerMode Guid={Tracker} NewCondition=2 NewManagmentItemEvent=\"WarningFire, Break\"");
+            Assert.True(states.TryTake(out var pushed, wait));
+            var state = pushed.Single();
+            Assert.Equal(Guid.Parse(Tracker), state.ObjectGuid);
+            Assert.Equal(2, state.ObjectStateCode);
+            Assert.True(state.Flags.WarningFire && state.Flags.Break && !state.Flags.WarningGuard);
+        }
+
+        [Fact]
+        public void StateVectorUpdatesAnalogValues()
+        {
+            var states = new BlockingCollection<AnalogValuesState[]>();
+            Connect("AnalogValuesHub", "secret", "broadcastanalogvaluesstates", proxy => proxy.On<AnalogValuesState[]>("broadcastAnalogValuesStates", states.Add));
+
+            toService.WriteLine($"vector NodeGuid={Sensor} HEXData=0316C8000000 ParentPP={Receiver}");
+            Assert.True(states.TryTake(out var pushed, wait));
+            var sensor = pushed.Single();
+            Assert.Equal(Guid.Parse(Sensor), sensor.ObjectGuid);
+            Assert.Equal("Неисправен", sensor.Fault);
+            Assert.Equal("orangeredColor", sensor.FaultColor);
+            Assert.Equal("Разряд", sensor.OP);
+            Assert.Equal("+22", sensor.Temp);
+            Assert.Equal("200", sensor.Analog1);
+            Assert.Equal(string.Empty, sensor.Analog2);
+        }
+
+        [Fact]
+        public void NewSensorNodeAppearsInTheAnalogTable()
+        {
+            var states = new BlockingCollection<AnalogValuesState[]>();
+            Connect("AnalogValuesHub", "secret", "broadcastanalogvaluesstates", proxy => proxy.On<AnalogValuesState[]>("broadcastAnalogValuesStates", states.Add));
+
+            toService.WriteLine($"node ParentGuid={Receiver} Xml=\"<StreletcProChildTreeNode Kind='Радиоустройство' Guid='{NewSensor}' Number='2' TableID='2' PartitionNumber='1' />\"");
+            Assert.True(states.TryTake(out var pushed, wait));
+            Assert.Equal(Guid.Parse(NewSensor), pushed.Single().ObjectGuid);
         }
 
         private (HubConnection, IHubProxy) Connect(string hubName, string password, string events, Action<IHubProxy> subscribe = null)

@@ -20,10 +20,11 @@ namespace SignalRWindowsService.AnalogValues
             float a, b = 0;
             for (int i = 0; i < A.Length - 1; i++)
             {
-                // Each segment is half-open (lower, upper]. For example, volt 40 falls between
+                // Each segment is closed [lower, upper]; a reading shared by two segments gives the
+                // same value in both. For example, volt 40 falls between
                 // {29, 0} and {49, 10}: a = 10/20 = 0.5, b = (49*0 - 10*29)/20 = -14.5, giving
                 // 0.5*40 - 14.5 = 5.5.
-                if (volt > A[i][0] && volt <= A[i + 1][0])
+                if (volt >= A[i][0] && volt <= A[i + 1][0])
                 {
                     x1 = A[i][0];
                     x2 = A[i + 1][0];
@@ -34,8 +35,8 @@ namespace SignalRWindowsService.AnalogValues
                     return a * volt + b;
                 }
             }
-            // Readings 0..2 match no segment, so they give 0, the same value a real reading of 29
-            // gives.
+            // Readings 0 and 1, below the table, match no segment, so they give 0, the same value a
+            // real reading of 29 gives.
             return 0;
         }
 

@@ -777,6 +777,7 @@ namespace SignalRWindowsService.AnalogValues {
                 else {
                     row.SensorType = node.CustomKey;
                 }
+                if (!analogValuesList.Contains(row)) { analogValuesList.Add(row); }
             }
         }
 
@@ -814,6 +815,7 @@ namespace SignalRWindowsService.AnalogValues {
                     }
                     LoadVectorInRowNew(value, node, state);
                     UpdateActualityRow(value);
+                    if (!analogValuesList.Contains(value)) { analogValuesList.Add(value); }
                 }
             }
         }

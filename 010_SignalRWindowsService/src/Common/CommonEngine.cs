@@ -316,6 +316,8 @@ namespace SignalRWindowsService.Common
         {
             AreAllConnectionsNormal = true;
             UpdateStatusLabel();
+            var beastState = ListenerManager.GetBeastState();
+            sysConStateInfo.GuardantKeyState = beastState == PandaStates.NotFind || beastState == PandaStates.NeedUpdate ? GetBeastNotFoundMessage() : string.Empty;
             // This uses the shared sysConStateInfo field rather than a new object, so every call
             // sends the same instance.
             SetSystemConnectionStateInfo(ListenerManager, sysConStateInfo, guid);

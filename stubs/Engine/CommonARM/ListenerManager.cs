@@ -9,6 +9,7 @@
 //   condition Sweeper=DeviceClient Guid=G NewCondition=NotReady NewManagmentItemEvent="FIRE, ATTENTION"
 //   vector NodeGuid=G HEXData=0016C8000000 StateDateTime=... ParentPP=G   (BaseListenerManager.CreateStateVector)
 //   geo NodeGuid=G Latitude=55.75 Lonitude=37.61 ...
+//   node ParentGuid=G Xml="<StreletcProChildTreeNode Kind='Радиоустройство' Guid='G' ... />"   (new objects, as in the project)
 //   result CommandToken=G CommandGuid=G Result=0 ErrorMessage="..."
 // Field names are the properties of the objects they fill. Commands go the other way
 // (CommonARM.SWExchange.CommandExecutorChannel). The hardware key is never found.
@@ -109,6 +110,9 @@ namespace CommonARM
                     case "vector":
                         Model().ChangeState(Fields.Fill(new BaseStateVector(), fields));
                         break;
+                    case "node":
+                        Model().AddProjectNodes(Guid.Parse(Take(fields, "ParentGuid")), Take(fields, "Xml"));
+                        break;
                     case "geo":
                         var geodata = Fields.Fill(new BaseGeodata(), fields);
                         Model().Geodata[geodata.NodeGuid] = geodata;
@@ -178,7 +182,8 @@ namespace CommonARM
         }
 
         /// <summary>
-        /// Подключается к серверу и читает его строки; после разрыва сегменты забываются, через секунду - снова.
+        /// Подключается к серверу и читает его строки; после разрыва (о нем сообщается, пока сегменты еще известны)
+        /// сегменты забываются, через секунду - снова.
         /// </summary>
         private void Listen()
         {
@@ -214,8 +219,8 @@ namespace CommonARM
                         writer = null;
                     }
 
-                    segments.Clear();
                     OnChangeSystemState();
+                    segments.Clear();
                 }
 
                 cancel.Token.WaitHandle.WaitOne(1000);

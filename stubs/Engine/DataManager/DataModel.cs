@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Linq;
 using Core.tree;
 using DataManager.Events;
 using Engine;
@@ -122,6 +123,22 @@ namespace DataManager
             Nodes[node.Guid] = node;
             NodeAdd?.Invoke(this, new DataNodesAddEvent { Guids = new List<DataNodeAdded> { new DataNodeAdded { NodeGuid = node.Guid } } });
             return node;
+        }
+
+        /// <summary>
+        /// Добавляет под узел <paramref name="parentGuid"/> объект, записанный как в файле проекта (с объектами под ним).
+        /// </summary>
+        internal void AddProjectNodes(Guid parentGuid, string xml)
+        {
+            var parent = Nodes[parentGuid];
+            var added = new List<CustomTreeNode>();
+            lock (parent.Children)
+            {
+                ProjectXml.ReadNode(XElement.Parse(xml), parent, added);
+            }
+
+            added.ForEach(node => Nodes[node.Guid] = node);
+            NodeAdd?.Invoke(this, new DataNodesAddEvent { Guids = added.Select(node => new DataNodeAdded { NodeGuid = node.Guid }).ToList() });
         }
 
         internal void EditNode(Guid guid, CustomInfo info)

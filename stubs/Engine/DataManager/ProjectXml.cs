@@ -7,7 +7,8 @@
 //   ...
 // The element is the node's class (Core.tree), Kind the kind of its data (Engine.DevFactory), Mask the events
 // it may report (with their labels); Guid, CustomKey, CustomName and NodeImageKey belong to the node and every
-// other attribute to its data (Number, Type, SubType, TableID, PartitionNumber, DeviceNumber, ...).
+// other attribute to its data (Number, Type, SubType, TableID, PartitionNumber, DeviceNumber, ...); collections of
+// objects or Guids (a user's AllowDevices, AccessAreasList, a group's AllowPartitions, ...) hold Guids joined by ";".
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -40,7 +41,7 @@ namespace DataManager
             return new XElement("Project", nodes.Where(node => node.ParentNode == null).Select(WriteNode)).ToString();
         }
 
-        private static void ReadNode(XElement element, CustomTreeNode parent, ICollection<CustomTreeNode> nodes)
+        internal static void ReadNode(XElement element, CustomTreeNode parent, ICollection<CustomTreeNode> nodes)
         {
             var nodeType = typeof(CustomTreeNode).Assembly.GetType("Core.tree." + element.Name.LocalName);
             if (nodeType == null || !typeof(CustomTreeNode).IsAssignableFrom(nodeType))
@@ -106,6 +107,15 @@ namespace DataManager
             foreach (var property in properties)
             {
                 element.Add(Field(node.Info, property.Name, fresh));
+            }
+
+            foreach (var property in node.Info.GetType().GetProperties())
+            {
+                var guids = Fields.JoinGuids(property.GetValue(node.Info));
+                if (guids != null)
+                {
+                    element.SetAttributeValue(property.Name, guids);
+                }
             }
 
             element.Add(node.Children.Select(WriteNode));

@@ -3,14 +3,16 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using Core.IndicatedItems;
 
 namespace Engine
 {
     /// <summary>
     /// Заполнение свойств объектов из текста "Имя=значение" (значения в инвариантной записи: 12, 1.5, true,
-    /// 2024-05-01T10:00:00, имена перечислений через запятую, Guid).
+    /// 2024-05-01T10:00:00, имена перечислений через запятую, Guid; коллекции объектов и Guid'ов - Guid'ы через ";").
     /// </summary>
     internal static class Fields
     {
@@ -43,6 +45,18 @@ namespace Engine
         internal static bool TrySet(object target, string name, string value)
         {
             var property = target.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            var collection = property?.GetValue(target);
+            if (collection is ICollection<IndicatedItem> || collection is ICollection<Guid>)
+            {
+                foreach (var guid in value.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(Guid.Parse))
+                {
+                    (collection as ICollection<Guid>)?.Add(guid);
+                    (collection as ICollection<IndicatedItem>)?.Add(new IndicatedItem(guid));
+                }
+
+                return true;
+            }
+
             if (property == null || !property.CanWrite)
             {
                 return false;
@@ -50,6 +64,15 @@ namespace Engine
 
             property.SetValue(target, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(value));
             return true;
+        }
+
+        /// <summary>
+        /// Guid'ы коллекции объектов (IndicatedItem) или Guid'ов через ";"; null, если это не такая коллекция или она пуста.
+        /// </summary>
+        internal static string JoinGuids(object value)
+        {
+            var guids = (value as IEnumerable<IndicatedItem>)?.Select(item => item.Guid) ?? value as IEnumerable<Guid>;
+            return guids != null && guids.Any() ? string.Join(";", guids) : null;
         }
 
         /// <summary>

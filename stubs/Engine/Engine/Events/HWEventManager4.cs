@@ -1,6 +1,6 @@
 // Stand-in for the engine platform's hardware event manager (Engine.Events.HWEventManager4): hands the events
-// that the alarm server sends (CommonARM.ListenerManager) to its subscribers, numbered, with the descriptions
-// of a segment event taken from the configuration tree.
+// that the alarm server sends (CommonARM.ListenerManager) to its subscribers, numbered, with the partition and
+// the descriptions of a segment event taken from the configuration tree.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -78,6 +78,7 @@ namespace Engine.Events
                 : dc.GetPartitionByPartitionNumber(ev.SegmentGuid, ev.PartitionNumber);
             var sensor = dc.GetNode(null, ev.SensorGuid);
 
+            ev.PartitionGuid = partition?.Guid ?? ev.PartitionGuid;
             ev.SegmentDescription = TextDecorator.Run(segment);
             ev.PartitionDescription = TextDecorator.Run(partition);
             ev.DeviceDescription = TextDecorator.Run(sensor);
