@@ -19,6 +19,23 @@ namespace Telvanor.Configuration {
     /// </summary>
     public static Configuration Instance { get; } = new Configuration();
 
+    /// <summary>
+    /// Вид файла настроек программы.
+    /// </summary>
+    public static ConfigFileType ConfigurationFileType { get; set; }
+
+    /// <summary>
+    /// Группа программ для вида файла настроек: имя общей папки их журналов и данных.
+    /// </summary>
+    public static string GetProgramGroup() {
+      switch ( ConfigurationFileType ) {
+        case ConfigFileType.StreletzIntegral:
+          return "Ixrevan-Integral";
+        default:
+          return ConfigurationFileType.ToString();
+      }
+    }
+
     private Configuration() {
       try {
         var settings = ConfigurationManager.AppSettings;
@@ -50,6 +67,13 @@ namespace Telvanor.Configuration {
     /// </summary>
     public string GetParameter( string name ) {
       return parameters.TryGetValue( name, out var value ) ? value : null;
+    }
+
+    /// <summary>
+    /// Значение логического параметра; defaultValue, если он не задан или не true/false.
+    /// </summary>
+    public bool GetBoolParameter( string name, bool defaultValue ) {
+      return bool.TryParse( GetParameter( name ), out var value ) ? value : defaultValue;
     }
 
     /// <summary>

@@ -1,6 +1,6 @@
 using Aga.Controls.Tree;
-using Argus.Configuration;
-using Argus.StreletzIntegral.Api.Types;
+using Telvanor.Configuration;
+using Telvanor.StreletzIntegral.Api.Types;
 using DataManager;
 using DataManager.Events;
 using Engine;
@@ -316,6 +316,8 @@ namespace SignalRWindowsService.Common
         {
             AreAllConnectionsNormal = true;
             UpdateStatusLabel();
+            var beastState = ListenerManager.GetBeastState();
+            sysConStateInfo.GuardantKeyState = beastState == PandaStates.NotFind || beastState == PandaStates.NeedUpdate ? GetBeastNotFoundMessage() : string.Empty;
             // This uses the shared sysConStateInfo field rather than a new object, so every call
             // sends the same instance.
             SetSystemConnectionStateInfo(ListenerManager, sysConStateInfo, guid);

@@ -40,6 +40,12 @@ namespace DatabaseManager {
     public object Validator { get; set; }
 
     /// <summary>
+    /// Записывать ли в базу данных локализацию по умолчанию при подключении. Локализаций в базе данных
+    /// этой программы нет (см. Localization.LocString), поэтому записывать нечего.
+    /// </summary>
+    public bool SetDefaultLocalizationItem { get; set; }
+
+    /// <summary>
     /// Настройки из db.xml; первое подключение списка - основное.
     /// </summary>
     public DbConfiguration Settings { get; private set; } = new DbConfiguration();
@@ -98,10 +104,11 @@ namespace DatabaseManager {
     }
 
     /// <summary>
-    /// Файлы отображения NHibernate; действуют после <see cref="ReConnect"/>.
+    /// Файлы отображения NHibernate; действуют после <see cref="ReConnect"/>. Уже зарегистрированный файл
+    /// (повторный запуск программы в том же процессе) не добавляется второй раз.
     /// </summary>
     public void RegisterMappingFiles( IEnumerable<FileMappingPair> files ) {
-      mappingFiles.AddRange( files );
+      mappingFiles.AddRange( files.Where( file => mappingFiles.All( known => known.FileName != file.FileName ) ) );
     }
 
     /// <summary>
