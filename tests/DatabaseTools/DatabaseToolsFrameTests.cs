@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Threading;
 using System.Windows.Forms;
 using BackupService;
 using CommonARM.DatabaseChecker;
@@ -15,11 +16,11 @@ using Xunit;
 namespace Tests.DatabaseTools
 {
     // The maintenance page on a form, against the backup service on a free loopback port (its config.conf
-    // in the test's folder) that the database's AppRelation/Host rows name. One service and one
-    // DBManager per process, hence the collection.
-    [Collection("BackupServerManager")]
+    // in the test's folder) that the database's AppRelation/Host rows name.
+    [Collection("DatabaseTools")]
     public class DatabaseToolsFrameTests : IDisposable
     {
+        private readonly SynchronizationContext previousContext = SynchronizationContext.Current;
         private readonly TestDatabase db = new TestDatabase();
         private readonly BackupServiceHost host;
         private readonly Form form = new Form();
@@ -27,6 +28,8 @@ namespace Tests.DatabaseTools
 
         public DatabaseToolsFrameTests()
         {
+            // Background work (BackgroundWorker, Invoke) reports back through this thread's message loop.
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var config = Tests.ConfigurationBackup.ConfigurationTests.Open(db.Dir, "localhost", db.Path);
             // "localhost" makes the plan's database local to the page: "backup now" runs here.
             config.AddPlan(new BackupPlan { Name = "integral", DatabaseServer = "localhost", DatabasePath = db.Path, BackupDir = db.Dir, PlanType = BackupType.Planar, MaxTrafficMmpiHours = 12 });
@@ -150,6 +153,7 @@ namespace Tests.DatabaseTools
             form.Close();
             form.Dispose();
             host.Dispose();
+            SynchronizationContext.SetSynchronizationContext(previousContext);
             db.Dispose();
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using ConfigurationBackup.CommonBackup;
 using DatabaseManager;
@@ -14,8 +15,8 @@ using Xunit;
 namespace Tests.DatabaseTools
 {
     // The connections page hosted as the administrator tool hosts it, and the detacher, on real Firebird
-    // databases. DBManager is one per process, hence the collection.
-    [Collection("BackupServerManager")]
+    // databases.
+    [Collection("DatabaseTools")]
     public class DatabasesEditorFrameTests : IDisposable
     {
         private sealed class HostForm : Form, IGuiElementHolder
@@ -34,12 +35,15 @@ namespace Tests.DatabaseTools
             }
         }
 
+        private readonly SynchronizationContext previousContext = SynchronizationContext.Current;
         private readonly TestDatabase db = new TestDatabase();
         private readonly HostForm form = new HostForm();
         private readonly DatabasesEditorFrame page;
 
         public DatabasesEditorFrameTests()
         {
+            // Background work (BackgroundWorker, Invoke) reports back through this thread's message loop.
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             page = new DatabasesEditorFrame(form, new DataModel(), ButtonTypes.OkCancel) { Dock = DockStyle.Fill };
             form.Controls.Add(page);
             form.Show();
@@ -138,6 +142,7 @@ namespace Tests.DatabaseTools
             form.Dispose();
             db.Dispose();
             FbConnection.ClearAllPools();
+            SynchronizationContext.SetSynchronizationContext(previousContext);
             File.Delete(NewDatabase);
         }
     }

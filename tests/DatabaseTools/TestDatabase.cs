@@ -10,32 +10,34 @@ using CommonARM.DatabaseChecker;
 using DatabaseManager;
 using DbComparer.ScriptExecutor;
 using FirebirdSql.Data.FirebirdClient;
+using Xunit;
 
 namespace Tests.DatabaseTools
 {
+    // DBManager and the backup service's manager are one per process, and the SignalR and backup service
+    // tests use them too: these tests run alone.
+    [CollectionDefinition("DatabaseTools", DisableParallelization = true)]
+    public class DatabaseToolsCollection
+    {
+    }
+
     // A new product database (the empty-database script) on 127.0.0.1:3050 in the temp folder, made the
     // program's main connection through its own db.xml, as the administrator tool starts.
     internal sealed class TestDatabase : IDisposable
     {
-        private static bool mappingsRegistered;
-
         public TestDatabase()
         {
             Directory.CreateDirectory(Dir);
             new ScriptExecutor(Scripts.db).CreateNewDatabase("127.0.0.1", Path, 3050);
             File.WriteAllText(DbXml, "<db><connection name=\"main\">" + ConnectionString(Path) + "</connection></db>");
             Telvanor.Configuration.Configuration.Instance.SetParameter("DbConfigurationFile", DbXml);
-            Assert(DBManager.Instance.LoadDbConfiguration());
-            if (!mappingsRegistered)
+            Assert.True(DBManager.Instance.LoadDbConfiguration());
+            var mappings = typeof(DatabaseMappings.AppRelations.Host).Assembly;
+            DBManager.Instance.RegisterMappingFiles(new[]
             {
-                var mappings = typeof(DatabaseMappings.AppRelations.Host).Assembly;
-                DBManager.Instance.RegisterMappingFiles(new[]
-                {
-                    new FileMappingPair { AsseblyInfo = mappings, FileName = "DatabaseMappings.AppRelations.Host.hbm.xml" },
-                    new FileMappingPair { AsseblyInfo = mappings, FileName = "DatabaseMappings.AppRelations.AppRelation.hbm.xml" }
-                });
-                mappingsRegistered = true;
-            }
+                new FileMappingPair { AsseblyInfo = mappings, FileName = "DatabaseMappings.AppRelations.Host.hbm.xml" },
+                new FileMappingPair { AsseblyInfo = mappings, FileName = "DatabaseMappings.AppRelations.AppRelation.hbm.xml" }
+            });
             DBManager.Instance.ReConnect(true);
             DBManager.Instance.Validator = new DatabaseValidator();
         }
@@ -69,14 +71,6 @@ namespace Tests.DatabaseTools
         public long Count(string table)
         {
             return Convert.ToInt64(Scalar("select count(*) from " + table));
-        }
-
-        private static void Assert(bool condition)
-        {
-            if (!condition)
-            {
-                throw new InvalidOperationException("db.xml not read");
-            }
         }
 
         public void Dispose()
