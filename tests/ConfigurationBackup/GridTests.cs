@@ -10,6 +10,7 @@ using Xunit;
 namespace Tests.ConfigurationBackup
 {
     // 003: the PropertyGrid helpers as the grid reaches them through TypeDescriptor.
+    [Collection("DatabaseTools")]
     public class GridTests
     {
         // The grid's side of an editor call: the edited object, and the drop-down or dialog

@@ -15,7 +15,8 @@ using Xunit;
 namespace Tests.DatabaseTools
 {
     // DBManager and the backup service's manager are one per process, and the SignalR and backup service
-    // tests use them too: these tests run alone.
+    // tests use them too: these tests run alone. The other tests that show WinForms controls join them, as
+    // Mono's WinForms can hang when two test threads drive it at once.
     [CollectionDefinition("DatabaseTools", DisableParallelization = true)]
     public class DatabaseToolsCollection
     {

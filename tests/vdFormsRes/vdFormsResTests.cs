@@ -5,6 +5,7 @@ namespace Tests.vdFormsRes
 {
     // 012_vdFormsRes: the French dialogs over the VectorDraw stand-in, shown as VectorDraw shows them.
     // The probes only read the inherited controls.
+    [Collection("DatabaseTools")]
     public class vdFormsResTests
     {
         private class PrintManagerProbe : global::vdFormsRes.frmPrintManager
