@@ -233,6 +233,22 @@ namespace Tests.SignalRWindowsService
         }
 
         [Fact]
+        public void ConfiguratorHubRefusesAConnectionWithAWrongPassword()
+        {
+            var (_, stranger) = Connect("ConfiguratorHub", "wrong", "");
+            var (_, hub) = Connect("ConfiguratorHub", "secret", "");
+
+            Assert.Null(stranger.Invoke<List<UserInfo>>("GetSysUsers", "", Guid.Parse(SysGroup)).Result);
+            var group = stranger.Invoke<ApiAddCommandResult>("AddSysUserGroup", "", Guid.NewGuid(), new UserGroupInfo { Description = "Чужая", AllowPartitions = new List<Guid>(), AllowRelayGroups = new List<Guid>() }).Result;
+            Assert.Equal(CommandResultEnum.Error, group.Result);
+            Assert.NotEmpty(group.ErrorMessage);
+            Assert.DoesNotContain(hub.Invoke<List<UserGroupInfo>>("GetSysUserGroups", "").Result, g => g.Description == "Чужая");
+            Assert.False(stranger.Invoke<bool>("ApplySystem", "", Guid.NewGuid()).Result);
+            Assert.False(fromService.TryTake(out _, TimeSpan.FromSeconds(1)));
+            Assert.Single(hub.Invoke<List<UserInfo>>("GetSysUsers", "", Guid.Parse(SysGroup)).Result);
+        }
+
+        [Fact]
         public void ConfiguratorHubReportsACommandOnAMissingObjectAsAnError()
         {
             var (_, hub) = Connect("ConfiguratorHub", "secret", "");

@@ -36,19 +36,19 @@ namespace SignalRWindowsService.HubProxies
 
         public string GetXmlConfiguration(string connectionId)
         {
-            return DataController.GetProjectXml();
+            return !IsLoggedIn(connectionId) ? null : DataController.GetProjectXml();
         }
 
         public List<ExportedKeyInfo> GetConfigurationTypes(string connectionId)
         {
-            return ApplicationManager.Instance.GetDevFactory().GetKeys()
+            return !IsLoggedIn(connectionId) ? null : ApplicationManager.Instance.GetDevFactory().GetKeys()
                 .Select(key => new ExportedKeyInfo { Key = key, Name = key })
                 .ToList();
         }
 
         public ApiBaseCommandResult DeleteUser(string connectionId, Guid commandToken, Guid userGuid)
         {
-            return Execute(new ApiBaseCommandResult(), commandToken, () =>
+            return Execute(connectionId, new ApiBaseCommandResult(), commandToken, () =>
             {
                 DataController.RemoveNode(this, Find<HWUser>(userGuid).Guid);
             });
@@ -56,7 +56,7 @@ namespace SignalRWindowsService.HubProxies
 
         public ApiBaseCommandResult MoveUser(string connectionId, Guid commandToken, Guid userGuid, Guid newUserGroupGuid)
         {
-            return Execute(new ApiBaseCommandResult(), commandToken, () =>
+            return Execute(connectionId, new ApiBaseCommandResult(), commandToken, () =>
             {
                 DataController.MoveNode(this, Find<HWUser>(userGuid).Guid, Find<HWUserGroup>(newUserGroupGuid).Guid);
             });
@@ -65,7 +65,7 @@ namespace SignalRWindowsService.HubProxies
         public ApiAddCommandResult AddUser(string connectionId, Guid commandToken, Guid userGroupGuid, UserInfo userInfo)
         {
             var result = new ApiAddCommandResult();
-            return Execute(result, commandToken, () =>
+            return Execute(connectionId, result, commandToken, () =>
             {
                 var group = Find<HWUserGroup>(userGroupGuid);
                 result.ObjectGuid = DataController.AddNode(this, group.Guid, Utilities.ConvertUserInfo(userInfo)).Guid;
@@ -74,7 +74,7 @@ namespace SignalRWindowsService.HubProxies
 
         public ApiBaseCommandResult UpdateUser(string connectionId, Guid commandToken, UserInfo userInfo)
         {
-            return Execute(new ApiBaseCommandResult(), commandToken, () =>
+            return Execute(connectionId, new ApiBaseCommandResult(), commandToken, () =>
             {
                 DataController.EditNode(this, Find<HWUser>(userInfo.ObjectGuid).Guid, Utilities.ConvertUserInfo(userInfo));
             });
@@ -82,7 +82,7 @@ namespace SignalRWindowsService.HubProxies
 
         public ApiBaseCommandResult UpdateUserGroup(string connectionId, Guid commandToken, UserGroupInfo userGroupInfo)
         {
-            return Execute(new ApiBaseCommandResult(), commandToken, () =>
+            return Execute(connectionId, new ApiBaseCommandResult(), commandToken, () =>
             {
                 var group = Find<HWUserGroup>(userGroupInfo.ObjectGuid);
                 DataController.EditNode(this, group.Guid, IsSysUserGroup(group)
@@ -96,7 +96,7 @@ namespace SignalRWindowsService.HubProxies
         /// </summary>
         public IEnumerable<UserGroupInfo> GetSysUserGroups(string connectionId, Guid groupGuid)
         {
-            return Utilities.GetUserGroupApiInfos(DataController.GetAllNodes()
+            return !IsLoggedIn(connectionId) ? null : Utilities.GetUserGroupApiInfos(DataController.GetAllNodes()
                 .Where(node => node.Info is HWUserGroup && IsSysUserGroup(node))
                 .Where(node => groupGuid == Guid.Empty || node.Guid == groupGuid)
                 .ToList());
@@ -104,13 +104,13 @@ namespace SignalRWindowsService.HubProxies
 
         public IEnumerable<UserInfo> GetSysUsers(string connectionId, Guid groupGuid)
         {
-            return Utilities.GetUserInfos(ChildNodes(groupGuid));
+            return !IsLoggedIn(connectionId) ? null : Utilities.GetUserInfos(ChildNodes(groupGuid));
         }
 
         public ApiAddCommandResult AddSysUserGroup(string connectionId, Guid commandToken, UserGroupInfo userGroupInfo)
         {
             var result = new ApiAddCommandResult();
-            return Execute(result, commandToken, () =>
+            return Execute(connectionId, result, commandToken, () =>
             {
                 var system = DataController.GetAllNodes().OfType<SystemTreeNode>().First();
                 result.ObjectGuid = DataController.AddNode(this, system.Guid, Utilities.ConvertSysUserGroupInfo(userGroupInfo)).Guid;
@@ -119,7 +119,7 @@ namespace SignalRWindowsService.HubProxies
 
         public ApiBaseCommandResult DeleteGroup(string connectionId, Guid commandToken, Guid groupGuid)
         {
-            return Execute(new ApiBaseCommandResult(), commandToken, () =>
+            return Execute(connectionId, new ApiBaseCommandResult(), commandToken, () =>
             {
                 DataController.RemoveNode(this, Find<HWUserGroup>(groupGuid).Guid);
             });
@@ -127,23 +127,23 @@ namespace SignalRWindowsService.HubProxies
 
         public IEnumerable<Info> GetSegments(string connectionId)
         {
-            return Utilities.CreateInfos(DataController.GetAllNodes().Where(node => node is SegmentTreeNode).ToList());
+            return !IsLoggedIn(connectionId) ? null : Utilities.CreateInfos(DataController.GetAllNodes().Where(node => node is SegmentTreeNode).ToList());
         }
 
         public IEnumerable<UserGroupInfo> GetSegmentUserGroups(string connectionId, Guid segmentGuid)
         {
-            return Utilities.GetUserGroupApiInfos(ChildNodes(segmentGuid));
+            return !IsLoggedIn(connectionId) ? null : Utilities.GetUserGroupApiInfos(ChildNodes(segmentGuid));
         }
 
         public IEnumerable<UserInfo> GetSegmentUsers(string connectionId, Guid groupGuid)
         {
-            return Utilities.GetUserInfos(ChildNodes(groupGuid));
+            return !IsLoggedIn(connectionId) ? null : Utilities.GetUserInfos(ChildNodes(groupGuid));
         }
 
         public ApiAddCommandResult AddSegmentGroup(string connectionId, Guid commandToken, Guid segmentGuid, UserGroupInfo userGroupInfo)
         {
             var result = new ApiAddCommandResult();
-            return Execute(result, commandToken, () =>
+            return Execute(connectionId, result, commandToken, () =>
             {
                 if (!(DataController.GetNode(this, segmentGuid) is SegmentTreeNode segment))
                 {
@@ -156,17 +156,17 @@ namespace SignalRWindowsService.HubProxies
 
         public IEnumerable<Info> GetPartitions(string connectionId, Guid segmentGuid)
         {
-            return Utilities.CreateInfos(SegmentNodes(segmentGuid).Where(node => node is LonPartitionTreeNode).ToList());
+            return !IsLoggedIn(connectionId) ? null : Utilities.CreateInfos(SegmentNodes(segmentGuid).Where(node => node is LonPartitionTreeNode).ToList());
         }
 
         public IEnumerable<Info> GetRelayGroups(string connectionId, Guid segmentGuid)
         {
-            return Utilities.CreateInfos(SegmentNodes(segmentGuid).Where(node => node is RelayGroupTreeNode).ToList());
+            return !IsLoggedIn(connectionId) ? null : Utilities.CreateInfos(SegmentNodes(segmentGuid).Where(node => node is RelayGroupTreeNode).ToList());
         }
 
         public IEnumerable<Info> GetAccessAreas(string connectionId)
         {
-            return Utilities.CreateInfos(DataController.GetAllNodes().Where(node => node.Info is AccessArea).ToList());
+            return !IsLoggedIn(connectionId) ? null : Utilities.CreateInfos(DataController.GetAllNodes().Where(node => node.Info is AccessArea).ToList());
         }
 
         /// <summary>
@@ -174,7 +174,7 @@ namespace SignalRWindowsService.HubProxies
         /// </summary>
         public IEnumerable<Info> GetGeoDevices(string connectionId)
         {
-            return Utilities.CreateInfos(DataController.GetGeoFor(null, null)
+            return !IsLoggedIn(connectionId) ? null : Utilities.CreateInfos(DataController.GetGeoFor(null, null)
                 .Select(geodata => DataController.GetNode(this, geodata.NodeGuid))
                 .Where(node => node != null)
                 .ToList());
@@ -185,12 +185,20 @@ namespace SignalRWindowsService.HubProxies
         /// </summary>
         public bool ApplySystem(string connectionId, Guid commandToken)
         {
-            return ApplicationManager.Instance.AppExchangeClientWatcher?.CommandExecutorChannel?.ApplyConfiguration(commandToken) ?? false;
+            return IsLoggedIn(connectionId) && (ApplicationManager.Instance.AppExchangeClientWatcher?.CommandExecutorChannel?.ApplyConfiguration(commandToken) ?? false);
         }
 
         public void SaveSystem(string connectionId, Guid commandToken, out bool success)
         {
-            success = DataController.SaveProject("database");
+            success = IsLoggedIn(connectionId) && DataController.SaveProject("database");
+        }
+
+        /// <summary>
+        /// Подключение прошло проверку пользователя (BaseHub); иначе чтение дает null, команды - ошибку
+        /// </summary>
+        private static bool IsLoggedIn(string connectionId)
+        {
+            return CommonStorage.IsAutheniticatedForEvents(connectionId);
         }
 
         private static bool IsSysUserGroup(CustomTreeNode node)
@@ -225,11 +233,16 @@ namespace SignalRWindowsService.HubProxies
         /// <summary>
         /// Выполняет команду; ошибка записывается в результат
         /// </summary>
-        private static T Execute<T>(T result, Guid commandToken, Action command) where T : ApiBaseCommandResult
+        private static T Execute<T>(string connectionId, T result, Guid commandToken, Action command) where T : ApiBaseCommandResult
         {
             result.CommandToken = commandToken;
             try
             {
+                if (!IsLoggedIn(connectionId))
+                {
+                    throw new UnauthorizedAccessException("Подключение не прошло проверку пользователя");
+                }
+
                 command();
                 result.Result = CommandResultEnum.Success;
             }
