@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using BackupService;
@@ -65,12 +66,11 @@ namespace Tests.DatabaseTools
             var mmpiHours = Ui.Field<ComboBox>(page, "txtMaxTrafficMmpiHours");
             Assert.Equal("12", mmpiHours.Text);
 
-            // A change of the MMPI traffic cleaning alone offers Apply. (Mono's drop-down lists raise no
-            // TextChanged when set, so the check box stands for the pair.)
-            mmpiHours.Text = "48";
+            // A limit chosen in its drop-down list alone offers Apply.
+            mmpiHours.SelectedItem = "48";
+            Assert.True(Ui.Field<GroupBox>(page, "groupApply").Visible);
             var mmpiCleaning = Ui.Field<CheckBox>(page, "chbIsCleanTrafficMmpiByTimeEnabled");
             mmpiCleaning.Checked = !mmpiCleaning.Checked;
-            Assert.True(Ui.Field<GroupBox>(page, "groupApply").Visible);
             Ui.Field<ComboBox>(page, "txtMaxGraphHistoryMonths").Text = "6";
             // The service echoes the new configuration; the page shows it on this thread, which must pump
             // until then (the controller holds its lock meanwhile).
@@ -95,6 +95,47 @@ namespace Tests.DatabaseTools
             }
 
             Assert.Single(Directory.GetFiles(db.Dir, "integral *.FBK"));
+        }
+
+        [Fact]
+        public void RestoreWizardPutsTheBackupBackOverTheChangedDatabase()
+        {
+            db.Scalar("insert into INT_STATES (DEVICE_ID, STATE_TIME, STATE_VALUE) values (1, current_timestamp, 1.5)");
+            Connect();
+            using (new Ui())
+            {
+                Ui.Click(page, "btnCopyDbImmediately_Click");
+            }
+            db.Scalar("delete from INT_STATES");
+
+            // The example's page names the server as its db.xml does, 127.0.0.1, and its store proxy copies that
+            // into the plan.
+            var proxy = Ui.Field<StoreDataProxy>(page, "storeProxy");
+            typeof(StoreDataProxy).GetField("_databaseServer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(proxy, "127.0.0.1");
+            Ui.Field<BackupPlan>(page, "plan").DatabaseServer = "127.0.0.1";
+            string state = null;
+            // The wizard: the backup chosen and restored; Yes to the replacement and to the connections
+            // being broken; the progress dialog closes itself; then the wizard's state is read and it is closed.
+            using (new Ui(
+                wizard =>
+                {
+                    Ui.Field<ListView>(wizard, "lstBackups").Items[0].Selected = true;
+                    wizard.BeginInvoke(new Action(() => Ui.Click(wizard, "BtnRestoreClick")));
+                },
+                Ui.Answer(DialogResult.Yes),
+                Ui.Answer(DialogResult.Yes),
+                progress => { },
+                wizard =>
+                {
+                    state = Ui.Field<Label>(wizard, "lblState").Text;
+                    wizard.DialogResult = DialogResult.Cancel;
+                }))
+            {
+                Ui.Click(page, "CmdRestore_Click");
+            }
+
+            Assert.Equal("База данных восстановлена", state);
+            Assert.Equal(1, db.Count("INT_STATES"));
         }
 
         [Fact]

@@ -53,15 +53,21 @@ namespace Tests.DatabaseTools
         private string NewDatabase => db.Dir + "_new.fdb";
 
         [Fact]
-        public void CreatesANewDatabaseOnTheMainConnectionsServer()
+        public void CreatesANewDatabaseAndSwitchesTheRenamedMainConnectionToIt()
         {
+            SelectRow(0);
+            using (new Ui(editor => EditConnection(editor, "office", db.Path)))
+            {
+                Ui.Click(page, "BtnEditConnectionClick");
+            }
+
             Ui.Field<TextBox>(page, "txtNewDatabasePath").Text = NewDatabase;
             var result = Ui.Field<Label>(page, "newDatabaseResultLabel");
-            // Asked whether to switch to the new database: no.
-            using (var ui = new Ui(Ui.Answer(DialogResult.No)))
+            // Asked whether to switch to the new database: yes.
+            using (var ui = new Ui(Ui.Answer(DialogResult.Yes)))
             {
                 Ui.Click(page, "createButton_Click");
-                Assert.True(Ui.Pump(() => ui.Unanswered == 0 && result.ForeColor == System.Drawing.Color.Green), result.Text);
+                Assert.True(Ui.Pump(() => ui.Unanswered == 0 && DBManager.Instance.DataBasePath == NewDatabase), result.Text);
             }
 
             using (var connection = new FbConnection(TestDatabase.ConnectionString(NewDatabase)))
@@ -69,7 +75,10 @@ namespace Tests.DatabaseTools
                 connection.Open();
                 Assert.Equal("2", new FbCommand("select PARAM_VALUE from INT_MODEL_PARAMS where NAME = 'ConvertAnalogValues'", connection).ExecuteScalar());
             }
-            Assert.Equal(db.Path, DBManager.Instance.DataBasePath);
+            DBManager.Instance.LoadDbConfiguration();
+            var main = DBManager.Instance.Settings.Connections.First();
+            Assert.Equal("office", main.Name);
+            Assert.Equal(NewDatabase, new FbConnectionStringBuilder(main.ConnectionString).Database);
         }
 
         // The grid stand-in's row under a user's click.

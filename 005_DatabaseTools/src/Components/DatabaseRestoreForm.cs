@@ -68,7 +68,8 @@ namespace DatabaseTools.Components
         }
 
         private bool IsLocalHost => plan.DatabaseServer.Equals("localhost", StringComparison.InvariantCultureIgnoreCase)
-            || plan.DatabaseServer.Equals(Dns.GetHostName(), StringComparison.InvariantCultureIgnoreCase);
+            || plan.DatabaseServer.Equals(Dns.GetHostName(), StringComparison.InvariantCultureIgnoreCase)
+            || IPAddress.TryParse(plan.DatabaseServer, out var address) && IPAddress.IsLoopback(address);
 
         private void BtnRestoreClick(object sender, EventArgs e)
         {
@@ -83,7 +84,7 @@ namespace DatabaseTools.Components
             {
                 btnRestore.Enabled = false;
                 lblState.Text = "Восстановление выполняет Служба обслуживания…";
-                controller.Manager.RestoreBackup(new RestoreOrder(plan, backupFile));
+                controller.Manager.RestoreBackup(new RestoreOrder(plan, backupFile) { Replace = true });
                 return;
             }
 

@@ -199,11 +199,17 @@ namespace DatabaseTools.Components
 
             // Обработка событий изменения значения для свойств
             this.txtMaxEventsCount.TextChanged += (sender, args) => this.PropertiesHasChanged();
+            this.txtMaxEventsCount.SelectedIndexChanged += (sender, args) => this.PropertiesHasChanged();
             this.txtMaxEventsYears.TextChanged += (sender, args) => this.PropertiesHasChanged();
+            this.txtMaxEventsYears.SelectedIndexChanged += (sender, args) => this.PropertiesHasChanged();
             this.txtMaxTrafficHours.TextChanged += (sender, args) => this.PropertiesHasChanged();
+            this.txtMaxTrafficHours.SelectedIndexChanged += (sender, args) => this.PropertiesHasChanged();
             this.txtMaxStatesMonths.TextChanged += (sender, args) => this.PropertiesHasChanged();
+            this.txtMaxStatesMonths.SelectedIndexChanged += (sender, args) => this.PropertiesHasChanged();
             this.txtMaxGraphHistoryMonths.TextChanged += (sender, args) => this.PropertiesHasChanged();
+            this.txtMaxGraphHistoryMonths.SelectedIndexChanged += (sender, args) => this.PropertiesHasChanged();
             this.txtMaxTrafficMmpiHours.TextChanged += (sender, args) => this.PropertiesHasChanged();
+            this.txtMaxTrafficMmpiHours.SelectedIndexChanged += (sender, args) => this.PropertiesHasChanged();
 
             this.chbIsCleanByCountEnabled.CheckedChanged += (sender, args) => this.PropertiesHasChanged();
             this.chbIsCleanByDateEnabled.CheckedChanged += (sender, args) => this.PropertiesHasChanged();

@@ -304,6 +304,7 @@ public class DatabasesEditorFrame : UserControl, IAdminGUIElement {
             var mgr = DBManager.Instance;
             mgr.ConnectionName = item.Name;
             mgr.CommitConnectionName();
+            connectionEditorFrame.InfoToControls();
           } else {
             dataModel.CommitAdditionalConnectionsList();
           }
