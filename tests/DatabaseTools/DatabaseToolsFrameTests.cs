@@ -113,9 +113,10 @@ namespace Tests.DatabaseTools
             var proxy = Ui.Field<StoreDataProxy>(page, "storeProxy");
             typeof(StoreDataProxy).GetField("_databaseServer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(proxy, "127.0.0.1");
             Ui.Field<BackupPlan>(page, "plan").DatabaseServer = "127.0.0.1";
-            string state = null;
+            Form restoreForm = null;
             // The wizard: the backup chosen and restored; Yes to the replacement and to the connections
-            // being broken; the progress dialog closes itself; then the wizard's state is read and it is closed.
+            // being broken; the progress dialog closes itself; then the wizard is closed. Its modal loop ends only
+            // after the restore click is done, so its state is read once the page's click has returned.
             using (new Ui(
                 wizard =>
                 {
@@ -127,14 +128,14 @@ namespace Tests.DatabaseTools
                 progress => { },
                 wizard =>
                 {
-                    state = Ui.Field<Label>(wizard, "lblState").Text;
+                    restoreForm = wizard;
                     wizard.DialogResult = DialogResult.Cancel;
                 }))
             {
                 Ui.Click(page, "CmdRestore_Click");
             }
 
-            Assert.Equal("База данных восстановлена", state);
+            Assert.Equal("База данных восстановлена", Ui.Field<Label>(restoreForm, "lblState").Text);
             Assert.Equal(1, db.Count("INT_STATES"));
         }
 
