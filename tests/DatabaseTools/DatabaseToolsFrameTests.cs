@@ -120,17 +120,14 @@ namespace Tests.DatabaseTools
             using (new Ui(
                 wizard =>
                 {
+                    restoreForm = wizard;
                     Ui.Field<ListView>(wizard, "lstBackups").Items[0].Selected = true;
                     wizard.BeginInvoke(new Action(() => Ui.Click(wizard, "BtnRestoreClick")));
                 },
                 Ui.Answer(DialogResult.Yes),
                 Ui.Answer(DialogResult.Yes),
                 progress => { },
-                wizard =>
-                {
-                    restoreForm = wizard;
-                    wizard.DialogResult = DialogResult.Cancel;
-                }))
+                Ui.Answer(DialogResult.Cancel)))
             {
                 Ui.Click(page, "CmdRestore_Click");
             }
