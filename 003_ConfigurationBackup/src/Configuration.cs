@@ -208,12 +208,14 @@ namespace ConfigurationBackup
         {
           try
           {
-            var rAlg = Rijndael.Create();
-            var encryptor = new CryptoStream(fs, rAlg.CreateEncryptor(key, iv), CryptoStreamMode.Write);
-            Log.Debug("Сохранение конфигурации в файл: " + fileName);
-            document.Save(encryptor);
-            encryptor.Close();
-            fs.Close();
+            using (var rAlg = Rijndael.Create())
+            using (var encryptor = new CryptoStream(fs, rAlg.CreateEncryptor(key, iv), CryptoStreamMode.Write))
+            {
+              Log.Debug("Сохранение конфигурации в файл: " + fileName);
+              document.Save(encryptor);
+              encryptor.Close();
+              fs.Close();
+            }
           }
           catch (Exception ex)
           {

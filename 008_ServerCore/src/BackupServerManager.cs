@@ -2,9 +2,9 @@ namespace ServerCore
 {
     public sealed class BackupServerManager
     {
-        private static BackupServerManager instance;
+        private static readonly BackupServerManager instance = new BackupServerManager();
         private SockData.ICallbacker serverCallback;
-        public static BackupServerManager Instance => instance ?? (instance = new BackupServerManager());
+        public static BackupServerManager Instance => instance;
         private readonly object lockServerCallback = new object();
 
         private BackupServerManager()

@@ -196,13 +196,13 @@ namespace ConfigurationBackup.CommonBackup
             InitDefault();
         }
 
+        private static readonly Random randomHour = new Random();
+
         /// <summary>
-        /// A new Random is made on every call, so calls close together can get the same seed and
-        /// return the same hour.
+        /// One Random for all calls, so calls close together do not share a seed and an hour.
         /// </summary>
         private static int GetRandomHour()
         {
-            var randomHour = new Random();
             return randomHour.Next(0, maxShift);
         }
 

@@ -97,6 +97,7 @@ namespace ConfigurationBackup.CommonBackup
             {
                 txtBackupsPath.Text = odb.FileName;
             }
+            odb.Dispose();
         }
     }
 }

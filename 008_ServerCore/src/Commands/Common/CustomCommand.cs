@@ -46,9 +46,9 @@ namespace ServerCore.Commands.Common
                 {
                     continue;
                 }
-                // The first parameter must derive from CustomThread or be an interface; otherwise
-                // the method is skipped silently.
-                if (!methodParams[0].ParameterType.IsSubclassOf(typeof(CustomThread)) && !methodParams[0].ParameterType.IsInterface)
+                // The first parameter must be CustomThread, derive from it or be an interface;
+                // otherwise the method is skipped silently.
+                if (!typeof(CustomThread).IsAssignableFrom(methodParams[0].ParameterType) && !methodParams[0].ParameterType.IsInterface)
                 {
                     continue;
                 }
