@@ -18,6 +18,8 @@ namespace MSL240Calc.MSL240Calc
             Quantity = quantity;
             IsAlarm = isAlarm;
             IsActivate = isActivate;
+            HasAlarmMode = devData.HasAlarmMode;
+            HasActivateMode = devData.HasActivateMode;
 
         }
         public DeviceInGrid(DeviceData devData, int quantity, bool isAlarm, bool isActivate, string brightness)
@@ -27,6 +29,8 @@ namespace MSL240Calc.MSL240Calc
             IsAlarm = isAlarm;
             Brightness = brightness;
             IsActivate = isActivate;
+            HasAlarmMode = devData.HasAlarmMode;
+            HasActivateMode = devData.HasActivateMode;
         }
 
         public string Brightness
@@ -121,9 +125,7 @@ namespace MSL240Calc.MSL240Calc
         {
             if (Brightness != dg.Brightness)
                 return false;
-            // This is a prefix match, so the test is one-way: a.Merge(b) can succeed while
-            // b.Merge(a) fails.
-            if (!Name.StartsWith(dg.Name))
+            if (Name != dg.Name)
                 return false;
             if (IsAlarm != dg.IsAlarm)
                 return false;
@@ -137,7 +139,7 @@ namespace MSL240Calc.MSL240Calc
         {
             if (Brightness != dg.Brightness)
                 return false;
-            if (!Name.StartsWith(dg.Name))
+            if (Name != dg.Name)
                 return false;
             if (IsAlarm != dg.IsAlarm)
                 return false;

@@ -18,7 +18,7 @@ namespace MSL240Calc.MSL240Calc {
 
             XmlDocument infoReader = new XmlDocument();
             StringReader stringReader = new StringReader(Resources.BslDevices);
-            if (Thread.CurrentThread.CurrentUICulture == CultureInfo.GetCultureInfo("en-US"))
+            if (Thread.CurrentThread.CurrentUICulture.Equals(CultureInfo.GetCultureInfo("en-US")))
                 stringReader = new StringReader(Resources.BslDevicesEN);
 
 
@@ -82,7 +82,7 @@ namespace MSL240Calc.MSL240Calc {
             XmlDocument infoReader = new XmlDocument();
 
             StringReader stringReader = new StringReader(Resources.Cables);
-            if (Thread.CurrentThread.CurrentUICulture == CultureInfo.GetCultureInfo("en-US"))
+            if (Thread.CurrentThread.CurrentUICulture.Equals(CultureInfo.GetCultureInfo("en-US")))
                 stringReader = new StringReader(Resources.CablesEN);
 
             if (stringReader == null) { throw new ApplicationException("Ошибка во время загрузки параметров кабелей"); }

@@ -187,7 +187,8 @@ namespace MSL240Calc.MSL240Calc
             DeviceData Device = BslDevices[DevicesComboBox.SelectedItem.ToString()];
             ResourceManager rm =
                 new ResourceManager("MSL240Calc.Properties.Resources", typeof(global::MSL240Calc.Properties.Resources).Assembly);
-            int Quantity = int.Parse(QuantityTextBox.Text);
+            if (!int.TryParse(QuantityTextBox.Text, out int Quantity))
+                return;
 
             if (!IsDeviceActivatedCheckBox.IsChecked.HasValue)
                 return;
@@ -279,7 +280,8 @@ namespace MSL240Calc.MSL240Calc
                 return;
 
             string name = DevicesComboBox.SelectedValue.ToString();
-            int quantity = int.Parse(QuantityTextBox.Text);
+            if (!int.TryParse(QuantityTextBox.Text, out int quantity))
+                return;
 
             if (!IsDeviceActivatedCheckBox.IsChecked.HasValue)
                 return;

@@ -58,6 +58,34 @@ namespace Tests.MSL240Calc
             Assert.Contains("20 " + bsl + " ", report);
         }
 
+        [Fact]
+        public void LoadsEnglishCataloguesForAnEnglishCultureMadeAnew()
+        {
+            // An en-US culture that is not the cached GetCultureInfo instance.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("ru");
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+            LoadData.LoadBslDevices(out Dictionary<string, DeviceData> devices, out Dictionary<string, DeviceData> tablos);
+            LoadData.LoadBslCables(out Dictionary<string, WireData> cables);
+
+            Assert.Contains("BSL-240-A", devices.Keys);
+            Assert.Contains("MKESH 1x2x0.8", cables.Keys);
+        }
+
+        [Fact]
+        public void RowsOfDevicesWhoseNameIsAPrefixStayApart()
+        {
+            // As AddButtonClick and RemoveButtonClick offer a new entry to the rows.
+            DeviceData longer = new DeviceData("ИП-212", 10, 20, 0, 0, 1, false);
+            DeviceData shorter = new DeviceData("ИП-21", 10, 20, 0, 0, 1, false);
+            var row = new DeviceInGrid(longer, 3, false, false);
+
+            Assert.False(row.Merge(new DeviceInGrid(shorter, 2, false, false)));
+            Assert.False(row.RemoveDevices(new DeviceInGrid(shorter, 2, false, false)));
+            Assert.Equal(3, row.Quantity);
+            Assert.True(row.Merge(new DeviceInGrid(longer, 2, false, false)));
+            Assert.Equal(5, row.Quantity);
+        }
+
         // Worked through by hand: default panel, Bit 300 us, L_RC = 30/(2RC)*1000,
         // L_load = 10/(2RI)*1e6 (worst /1.7), L_aw = (4000/35 - Riso)/(2R), recRC = 390/C, cap 4 km.
         [Theory]
