@@ -35,6 +35,10 @@ namespace BaseLonPackets {
 		}
 
 		public override void Dispose() {
+			lock (lockObj) {
+				stop = true;
+				timer.Dispose();
+			}
 			port?.Close();
 		}
 
@@ -81,6 +85,7 @@ namespace BaseLonPackets {
 			if(!CheckAdapterType(buf))
 			{
 				Log.ErrorFormat("Неизвестный тип адаптера: {0}", AdapterUrlConverter.GetHumanReadableAdapterName(openName));
+				port.Close();
 				throw new OpenAdapterException(openName)+new ErrorDescription{
 					FormatString = "@+OpenAdapter.ComPort.UnknownDevice",
 					Parameters = new object[]{openName}
@@ -110,6 +115,7 @@ namespace BaseLonPackets {
 				?.GetNID();
 			if (nid == null) {
 				Log.ErrorFormat("Невозможно получить NID через: {0}", AdapterUrlConverter.GetHumanReadableAdapterName(openName));
+				port.Close();
 				throw new OpenAdapterException(openName) + new ErrorDescription() {
 					FormatString = "@+OpenAdapter.ComPort.NoConnection",
 					Parameters = new object[] {openName}
@@ -121,6 +127,7 @@ namespace BaseLonPackets {
 					Log.ErrorFormat("NID отличается для: {0}", AdapterUrlConverter.GetHumanReadableAdapterName(openName));
 					var strMess = string.Format(LocID.Localize("@+ReasonID3"), Arrays.ToHexString(addr, " "),
 					                            Arrays.ToHexString(nid, " "));
+					port.Close();
 					throw new ReplaceAdapterException(openName, strMess);
 				}
 			}
@@ -149,6 +156,7 @@ namespace BaseLonPackets {
 			//значит адаптер не подключен или подключен, но не готов к работе
 			//Такое бывает после неправильного питания
 			if (!CheckAdapterType(buf)) {
+				port.Close();
 				throw new OpenAdapterException(openName)+new ErrorDescription{
 					FormatString = "@+OpenAdapter.ComPort.NoConnection",
 					Parameters = new object[]{openName}
@@ -168,6 +176,7 @@ namespace BaseLonPackets {
 		public override void Close() {
 			port?.Close();
 			openName = null;
+			version = 0;
 		}
 		public override void ForceClose() {
 			Close();

@@ -346,12 +346,10 @@ namespace BaseLonPackets
             if (WriteToPort(data, 500))
             {
                 command = new QueryToSelected(addres, IsCryptoEnable);
-                if (!SendQueryAndGetReply(command, out var reply))
+                if (SendQueryAndGetReply(command, out var reply))
                 {
-                    return null;
+                    address = ((QueryToSelected)command).GetReplyAddres(reply);
                 }
-
-                address = ((QueryToSelected)command).GetReplyAddres(reply);
 
                 command = new RespondToQueryOnOff(addres, false, IsCryptoEnable);
                 data = command.GetData();
@@ -774,8 +772,8 @@ namespace BaseLonPackets
         /// <summary>
         /// Makes the adapter's domain slot 0 match the target's one-byte short domain and key,
         /// rewriting the adapter if anything differs. It returns false when a rewrite was needed
-        /// and throws UpdateDomainException when there is no adapter address, no target address, or
-        /// the rewrite fails.
+        /// and throws UpdateDomainException when there is no adapter address, no target address, the
+        /// key cannot be loaded, or the rewrite fails.
         /// </summary>
         protected bool CheckDomain(IAddres address)
         {
@@ -826,7 +824,10 @@ namespace BaseLonPackets
             if (!equal)
             {
                 log.DebugFormat("CheckDomain CheckEncryption");
-                CheckEncryption(address.GetCryptoKey());
+                if (!CheckEncryption(address.GetCryptoKey()))
+                {
+                    throw new UpdateDomainException();
+                }
                 // The adapter keeps its own subnet and node and takes only the target's domain and
                 // key.
                 var updateAddress = new ComAddress(domain2, 1, a1.SegmentAddres, a1.NodeAddres);
@@ -957,13 +958,14 @@ namespace BaseLonPackets
 
         /// <summary>
         /// Loads the key if it differs, then switches the adapter's crypto mode only when its
-        /// current mode disagrees with whether a key is given.
+        /// current mode disagrees with whether a key is given. False when the key could not be
+        /// loaded.
         /// </summary>
         public bool CheckEncryption(byte[] newKey)
         {
-            if (!IsEqualKey(newKey))
+            if (!IsEqualKey(newKey) && !SetKey(newKey))
             {
-                SetKey(newKey);
+                return false;
             }
 
             if (GetCryptoMode() != (newKey != null))

@@ -34,6 +34,7 @@ namespace Tests.BaseLonPackets
         private static readonly Dictionary<string, Func<BaseCommand>> Packets = new Dictionary<string, Func<BaseCommand>>
         {
             ["local Read"] = () => new Read(200, 0x1234, MemType.MainIntRAM),
+            ["local Read 2"] = () => new Read(2, 0, MemType.AdapterRAM),
             ["local ReadKey"] = () => new ReadKey(),
             ["local ReadNid"] = () => new ReadNid(),
             ["local Reset"] = () => new Reset(),
@@ -123,6 +124,13 @@ namespace Tests.BaseLonPackets
         [InlineData("Tunnel Read", "80 09 00 05 07 00 00 10 01 AA BB", true)]
         [InlineData("Tunnel Read", "80 09 00 05 08 00 00 10 01 AA BB", false)]
         [InlineData("Tunnel Read", "80 09 00 05 07 00 00 10 00 AA", false)]
+        [InlineData("Tunnel Read", "80 09 00", false)]
+        [InlineData("SetCommand ACKN", "81", false)]
+        [InlineData("UpdateDomain network", "80", false)]
+        [InlineData("Reset by NID", "80", false)]
+        [InlineData("SetNodeMode 3", "80", false)]
+        [InlineData("local Read", "80 09 00 05 07 12 34 47", false)]
+        [InlineData("local Read 2", "57 03", true)]
         public void ReplyCheck(string packet, string reply, bool accepted)
         {
             var command = Packets[packet]();
@@ -137,6 +145,18 @@ namespace Tests.BaseLonPackets
             tunnel.GetData();
             Assert.True(tunnel.IsReply(Bytes("80 2A 00 05 07")));
             Assert.False(tunnel.IsReply(Bytes("80 0A 00 05 07")));
+        }
+
+        [Fact]
+        public void QueryConfigDataGivesTheRequestedBytes()
+        {
+            var config = Enumerable.Range(1, 0x19).Select(i => (byte)i).ToArray();
+            var query = new QueryConfigData(Node(), false);
+            var reply = Bytes("80 2D 00 05 07").Concat(config).ToArray();
+
+            Assert.True(query.IsReply(reply));
+            Assert.Equal(config, query.GetReplyData(reply));
+            Assert.Equal(config, new QueryConfigData().GetReplyData(config));
         }
 
         [Theory]

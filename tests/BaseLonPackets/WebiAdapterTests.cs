@@ -92,6 +92,23 @@ namespace Tests.BaseLonPackets
             Assert.Equal(0xFE, emulator.Domain(0)[7]);
         }
 
+        [Fact]
+        public void FailedOpenAgainLeavesTheAdapterClosed()
+        {
+            var address = new ComAddress(new byte[] { 0x21 }, 1, 1, 10);
+            address.SetNID(new byte[] { 0x05, 0, 0, 0, 0, 1 });
+            Open();
+
+            Assert.Throws<ReplaceAdapterException>(() => adapter.OpenWithAddress(Uri, address, null));
+            Assert.False(adapter.IsOpen());
+
+            Open();
+            adapter.SetCommand(null, 0x200, new byte[] { 0 }, 0); // the type byte of an unknown adapter
+
+            Assert.Throws<OpenAdapterException>(() => Open());
+            Assert.False(adapter.IsOpen());
+        }
+
         [Theory]
         [InlineData("lon://secret@127.0.0.1:{0}/")]
         [InlineData("lon://secret@panel/?ip=127.0.0.1:{0}&scheme=usb")]

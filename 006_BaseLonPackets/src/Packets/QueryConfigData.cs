@@ -76,8 +76,8 @@ namespace BaseLonPackets.Packets
         }
 
         /// <summary>
-        /// With an address, a reply must have the success bit 0x80 set and message code 0x2d in
-        /// byte 1. A one-byte reply of 16 is always rejected. Without an address, only a reply of
+        /// With an address, a reply must have the success bit 0x80 set, message code 0x2d in byte 1
+        /// and the requested bytes after its five-byte header. Without an address, only a reply of
         /// exactly 0x19 bytes is accepted.
         /// </summary>
         public bool IsReply(byte[] reply)
@@ -90,9 +90,7 @@ namespace BaseLonPackets.Packets
                 if (reply.Length == 1 && reply[0] == 16)
                     return false;
 
-                // Byte 1 is checked only when it exists, so a one-byte reply with the success bit
-                // set passes.
-                if ((((reply[0] & 0x80) == 0) || (reply.Length > 1 && reply[1] != 0x2d)))
+                if ((((reply[0] & 0x80) == 0) || (reply.Length < 5 + data[3]) || (reply[1] != 0x2d)))
                     return false;
             }
             else
@@ -104,16 +102,16 @@ namespace BaseLonPackets.Packets
         }
 
         /// <summary>
-        /// Returns only byte 5, the first payload byte after the five-byte reply header. This
-        /// matches the one-byte form of the request.
+        /// Returns the requested bytes after the five-byte reply header; a local reply has no
+        /// header and is returned whole.
         /// </summary>
         public byte[] GetReplyData(byte[] reply)
         {
             if (reply == null)
                 return null;
-            byte[] arr = new byte[1];
+            byte[] arr = new byte[Addres != null ? data[3] : reply.Length];
 
-            Array.Copy(reply, 5, arr, 0, 1);
+            Array.Copy(reply, Addres != null ? 5 : 0, arr, 0, arr.Length);
 
             return arr;
         }
@@ -181,11 +179,10 @@ namespace BaseLonPackets.Packets
             if (reply == null || reply.Length == 0)
                 return false;
 
-            if (reply.Length == 1 && reply[0] == 16)
+            if (reply.Length < 2)
                 return false;
 
-            // Byte 1 is read without a length check. The success bit and message code 0x2a must
-            // both match.
+            // The success bit and message code 0x2a must both match.
             if (((reply[0] & 0x80) == 0) || (reply[1] != 0x2a))
                 return false;
             return true;
@@ -301,7 +298,7 @@ namespace BaseLonPackets.Packets
             if (reply == null || reply.Length == 0)
                 return false;
 
-            if (reply.Length == 1 && reply[0] == 16)
+            if (reply.Length < 2)
                 return false;
 
             // Message code 33 in byte 1 identifies the answer to this query.

@@ -20,6 +20,7 @@ namespace BaseLonPackets.Packets
             command[1] = (byte)(offset & 0xff);
             command[0] = (byte)((offset >> 8) & 0xff);
             command[2] = (byte)(size & 0x7F);
+            this.size = command[2];
         }
 
         public Read(IAddres addres, int size, int offset, MemType type, bool authMode)
@@ -81,10 +82,14 @@ namespace BaseLonPackets.Packets
         }
         public bool IsReply(byte[] reply)
         {
+            // A local read is answered with the bytes alone.
+            if (Addres == null)
+                return reply != null && reply.Length == size;
+
             if (reply == null || reply.Length == 0)
                 return false;
 
-            if (reply.Length == 1 && reply[0] == 16)
+            if (reply.Length < 9)
                 return false;
 
             if (((reply[0] & 0x80) == 0) || (reply[1] != 9))

@@ -42,7 +42,7 @@ namespace BaseLonPackets.Packets
             if (reply == null || reply.Length == 0)
                 return false;
 
-            if (reply.Length == 1 && reply[0] == 16)
+            if (reply.Length < 2)
                 return false;
 
             // The reply's byte 1 must echo the reset message code, and the success bit must be

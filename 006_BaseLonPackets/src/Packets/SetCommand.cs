@@ -105,7 +105,7 @@ namespace BaseLonPackets.Packets
                 return false;
 
             // A reply counts only if the success bit is set and byte 1 echoes cmd.
-            if (reply.Length == 0 || (reply.Length == 1 && reply[0] == 16))
+            if (reply.Length < 2)
                 return false;
 
             if (((reply[0] & SuccessMask) == 0) || (reply[1] != cmd))

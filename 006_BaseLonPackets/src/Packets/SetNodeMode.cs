@@ -103,10 +103,10 @@ namespace BaseLonPackets.Packets
             if (reply == null || reply.Length == 0)
                 return false;
 
-            if (reply.Length == 1 && reply[0] == 16)
+            if (reply.Length < 2)
                 return false;
-            // A reply with byte 1 equal to 0x0c is rejected. Any other reply that is not empty or
-            // the single byte 16 is accepted.
+            // A reply with byte 1 equal to 0x0c is rejected. Any other reply of two bytes or more is
+            // accepted.
             if (reply[1] == 0x0c)
                 return false;
             return true;

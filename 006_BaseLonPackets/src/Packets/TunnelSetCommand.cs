@@ -81,13 +81,13 @@ namespace BaseLonPackets.Packets
 
         /// <summary>
         /// Only subnet/node targets are compared against the reply's segment in byte 3 and node in
-        /// byte 4. Other address kinds always match.
+        /// byte 4; a reply too short to hold them does not match. Other address kinds always match.
         /// </summary>
         private bool ReturnedAddressMatchesRequested(byte[] reply)
         {
             if (typeAddres == AddresType.SubnetNode && Addres != null)
             {
-                if (reply[3] != Addres.SegmentAddres || reply[4] != Addres.NodeAddres)
+                if (reply.Length < 5 || reply[3] != Addres.SegmentAddres || reply[4] != Addres.NodeAddres)
                     return false;
             }
 

@@ -24,7 +24,7 @@ namespace BaseLonPackets.Packets
             if (reply == null || reply.Length == 0)
                 return false;
 
-            if (reply.Length == 1 && reply[0] == 16)
+            if (reply.Length < 2)
                 return false;
 
             // Byte 1 must be 38 with the success bit set.
