@@ -30,7 +30,7 @@ namespace DatabaseTools
     /// </summary>
     public class DatabaseToolsController : IDisposable
     {
-        private const BackupServerState currentState = BackupServerState.Connecting;
+        private BackupServerState currentState = BackupServerState.Connecting;
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private bool backupServerSwitchedOff;
         private readonly Control holder;
@@ -126,19 +126,23 @@ namespace DatabaseTools
 
         private void UpdateState(BackupServerState state, object data)
         {
+            this.currentState = state;
             StateUpdated?.Invoke(state, data);
 
             // UpdateState can run on the connection task after Dispose has closed the event. This
-            // check keeps it from touching a closed handle.
-            if (!mreControllerConnected.IsInvalidOrClosed())
+            // check, under the lock that Dispose also takes, keeps it from touching a closed handle.
+            lock (mreControllerConnected)
             {
-                if (state == BackupServerState.Connected)
+                if (!mreControllerConnected.IsInvalidOrClosed())
                 {
-                    mreControllerConnected.Set();
-                }
-                else
-                {
-                    mreControllerConnected.Reset();
+                    if (state == BackupServerState.Connected)
+                    {
+                        mreControllerConnected.Set();
+                    }
+                    else
+                    {
+                        mreControllerConnected.Reset();
+                    }
                 }
             }
         }
@@ -164,7 +168,10 @@ namespace DatabaseTools
             // connection task.
             this.UninitializeViews();
             this.CloseConnection();
-            this.mreControllerConnected.Dispose();
+            lock (this.mreControllerConnected)
+            {
+                this.mreControllerConnected.Dispose();
+            }
             this.MaintenanceTokenSource = null;
         }
 
@@ -179,8 +186,9 @@ namespace DatabaseTools
             lock (this.syncObject)
             {
                 // Only the plan named "integral" (case-insensitive) is shown. When it is absent, a
-                // default plan for this controller's database is shown instead. The plan is always
-                // read from the stored config.
+                // default plan for this controller's database is shown instead. The new config is
+                // stored first, and the plan is read from it.
+                this.config = newConfig;
                 BackupPlan plan = GetPlan("integral")
                     ?? BackupPlan.CreateDefault(this.DatabaseServer, this.DatabasePath);
                 foreach (IDatabaseToolsView view in this.currentView)

@@ -86,6 +86,34 @@ namespace Tests.DatabaseTools
         }
 
         [Fact]
+        public void ShowsTheConfigurationTheServicePushes()
+        {
+            var config = ServiceConfiguration(string.Empty);
+            Connect();
+
+            // Another administrator tool changes a limit; the service pushes the new configuration to the page.
+            config.GetPlan("integral").MaxTrafficMmpiHours = 48;
+            using (var client = new BackupServiceClient($"grpc://127.0.0.1:{host.Port}"))
+            {
+                client.SetNewConfiguration(config);
+            }
+
+            var mmpiHours = Ui.Field<ComboBox>(page, "txtMaxTrafficMmpiHours");
+            Assert.True(Ui.Pump(() => mmpiHours.Text == "48", 10), mmpiHours.Text);
+        }
+
+        [Fact]
+        public void AViewAddedAfterConnectingIsToldTheServiceIsConnected()
+        {
+            Connect();
+            using (var other = new DatabaseToolsFrame(db.Path, "localhost"))
+            {
+                Ui.Field<DatabaseToolsController>(page, "controller").InitializeView(other);
+                Assert.Equal("Выполнено", Ui.Field<Label>(other, "lblStatus").Text);
+            }
+        }
+
+        [Fact]
         public void BackupNowOfTheLocalDatabaseLeavesABackupFile()
         {
             Connect();

@@ -116,6 +116,9 @@ namespace DatabaseTools.Components
         /// <summary> Заблокирован ли режим редактирования. </summary>
         private bool isEditLocked;
 
+        /// <summary> Текущий режим отображения сообщений в верхнем блоке. </summary>
+        private TopPanelMode topPanelMode;
+
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanel1;
         private System.Windows.Forms.GroupBox groupDatabase;
@@ -171,6 +174,7 @@ namespace DatabaseTools.Components
         /// <param name="mode"> Режим отображения. </param>
         private void SetTopPanelMode(TopPanelMode mode)
         {
+            this.topPanelMode = mode;
             this.lblNoBacupDir.Text = mode.GetDescription(null);
 
             TextColorAttribute attribute = mode.GetEnumAttribute<TopPanelMode, TextColorAttribute>();
@@ -298,7 +302,7 @@ namespace DatabaseTools.Components
         protected void InitializeComponentStringsLoc()
         {
             // Runs from OnCreateControl, after the constructor. The lblNoBacupDir line below
-            // replaces whatever text SetTopPanelMode showed, until the next mode change.
+            // shows the current top panel mode again.
             this.groupDatabase.Text = LocString.KeyToString("@+DatabaseToolsFrame.DatabaseBacup");
             this.chbIsCleanByCountEnabled.Text = LocString.KeyToString("@+DatabaseToolsFrame.CleanByCountEnabled");
             this.chbIsCleanByDateEnabled.Text = LocString.KeyToString("@+DatabaseToolsFrame.CleanByDateEnabled");
@@ -322,7 +326,7 @@ namespace DatabaseTools.Components
             this.groupApply.Text = LocString.KeyToString("@+DatabaseToolsFrame.ApplySettings");
             this.cdmApply.Text = LocString.KeyToString("@+Apply");
             this.cdmCancel.Text = LocString.KeyToString("@+Отмена");
-            this.lblNoBacupDir.Text = LocString.KeyToString("@+DatabaseToolsFrame.noBacupDir");
+            this.SetTopPanelMode(this.topPanelMode);
             this.tabPageConvertАnalogValues.Text = LocString.KeyToString("@+ConvertAnalogValuesPage");
             this.convertAnalogValuesButton.Text = LocString.KeyToString("@+ConvertAnalogValuesButton");
             this.tabPageCleanTrafficMMPI.Text = LocString.KeyToString("@+DatabaseToolsFrame.CleanTrafficMmpi");
