@@ -17,6 +17,9 @@ namespace Telvanor.DevCloud.DevCloudClient
         private readonly ConcurrentDictionary<string, IPEndPoint> devices = new ConcurrentDictionary<string, IPEndPoint>();
         private readonly ConcurrentDictionary<string, string> values = new ConcurrentDictionary<string, string>();
 
+        /// <summary>Принятые от клиентов команды, по порядку.</summary>
+        public ConcurrentQueue<string> Commands { get; } = new ConcurrentQueue<string>();
+
         public DevCloudRelay()
         {
             listener = new TcpListener(IPAddress.Loopback, 0);
@@ -63,6 +66,7 @@ namespace Telvanor.DevCloud.DevCloudClient
                     string line;
                     while ((line = reader.ReadLine()) != null)
                     {
+                        Commands.Enqueue(line);
                         var p = line.Split(' ');
                         send("RESULT " + Execute(p, proxies, send));
                     }

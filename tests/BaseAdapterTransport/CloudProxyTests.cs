@@ -40,6 +40,17 @@ namespace Tests.BaseAdapterTransport
         }
 
         [Fact]
+        public void CloseEndsTheDeviceProxyOnTheCloud()
+        {
+            using (var holder = AdapterDeviceTests.Create("lon://secret@panel/?sn=AB1234"))
+            {
+                Assert.True(holder.Open(CancellationToken.None));
+                holder.Close();
+                Assert.Contains("CLOSEPROXY AB1234", cloud.Commands);
+            }
+        }
+
+        [Fact]
         public void TakesTheCloudWhenTheIpChannelFailsToOpen()
         {
             using (var other = new AdapterDeviceEmulator("other password"))

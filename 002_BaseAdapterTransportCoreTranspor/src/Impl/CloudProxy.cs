@@ -299,7 +299,7 @@ namespace BaseAdapterTransport.Core.Transport.Impl
                 var isOpenCaused = this.OpenCaused;
                 this.OpenCaused = false;
                 if(isOpenCaused)
-                    this.CloseProxy();
+                    this.CloseProxy(closeCloudClient);
 
                 try
                 {
@@ -587,7 +587,8 @@ namespace BaseAdapterTransport.Core.Transport.Impl
         }
 
         /// <summary>Закрыть канал данных.</summary>
-        private void CloseProxy()
+        /// <param name="cloudClient">Клиент облака, уже снятый Close с поля devCloudClient.</param>
+        private void CloseProxy(IDevCloudClient cloudClient)
         {
             if(this.disposed)
                 return;
@@ -598,7 +599,7 @@ namespace BaseAdapterTransport.Core.Transport.Impl
             if(log.IsDebugEnabled)
                 log.DebugFormat("{0}: Закрытие соединения. Время жизни соединения: {1:hh\\:mm\\:ss}", this.ChannelIdent, this.writeReadDelta0.Elapsed);
 
-            this.SafeGetClient()?.CloseProxy(this.sn);
+            cloudClient.CloseProxy(this.sn);
         }
 
         /// <summary>Очистить входные данные.</summary>
