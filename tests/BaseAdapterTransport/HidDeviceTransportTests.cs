@@ -40,6 +40,11 @@ namespace Tests.BaseAdapterTransport
                 device.Stream.Input.Add(Report(0x05));
                 Assert.Equal(0x05, holder.Read(1000)[1]);
 
+                // The same with the default timeout.
+                device.Stream.Input.Add(Report(0x80));
+                device.Stream.Input.Add(Report(0x06));
+                Assert.Equal(0x06, holder.Read()[1]);
+
                 // No report within the timeout (HidSharp throws TimeoutException): nothing read, the device stays open.
                 Assert.Null(holder.Read(100));
                 Assert.True(holder.IsOpen);

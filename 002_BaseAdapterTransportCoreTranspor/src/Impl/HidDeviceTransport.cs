@@ -281,7 +281,7 @@ namespace BaseAdapterTransport.Core.Transport.Impl
 					if(answer is null || answer.Length < 2 || (answer[1] & 0x7F) != 0)
 						return answer;
 				}
-				while(swatch.ElapsedMilliseconds < timeout);
+				while(swatch.ElapsedMilliseconds < hidStream.ReadTimeout);
 				return null;
 			}
 			catch(TimeoutException)
