@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using BaseAdapterTransport.Core.Transport;
@@ -97,6 +98,24 @@ namespace Tests.BaseAdapterTransport
 
                 Assert.False(port.IsOpen);
                 Assert.True(WaitFor(() => device.Sessions.Count == 0));
+            }
+        }
+
+        [Fact]
+        public void WebPortClosesTheSocketOfAFailedConnect()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var refused = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+
+            using (var port = new WebPort(new Uri($"lon://127.0.0.1:{refused}/")))
+            using (var stop = new CancellationTokenSource(300))
+            {
+                // One refused attempt, then the caller gives up.
+                Assert.Throws<OperationCanceledException>(() => port.Open(stop.Token));
+                var client = (TcpClient)typeof(WebPort).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(port);
+                Assert.Null(client.Client);
             }
         }
     }

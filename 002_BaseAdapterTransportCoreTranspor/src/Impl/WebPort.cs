@@ -202,13 +202,14 @@ namespace BaseAdapterTransport.Core.Transport.Impl {
       Check.RequireNotNull( uri );
 
       // IsConnected is not asked here: after an idle timeout it is already false, and the socket
-      // must still be closed.
+      // must still be closed. So must one whose connect failed or timed out, or that an error
+      // left not Connected, before TryOpen replaces it.
       if ( client?.Client != null ) {
         try {
           if ( client.Connected ) {
             log.Debug( ChannelIdent + ": Закрытие канала связи…" );
-            client.Close();
           }
+          client.Close();
         } catch ( Exception ex ) {
           log.Debug( ChannelIdent + ": Исключение при закрытии соединения.", ex );
         }
