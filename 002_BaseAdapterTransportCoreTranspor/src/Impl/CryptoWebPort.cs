@@ -99,10 +99,9 @@ namespace BaseAdapterTransport.Core.Transport.Impl
 
 		public bool Write(byte[] buffer, int timeout = 0)
 		{
-			const int def = 0;
 			try
 			{
-				var result = transport.Write(Encrypt(buffer), def);
+				var result = transport.Write(Encrypt(buffer), timeout);
 				if(!result)
 				{
 					Log.Error($"{ChannelIdent}: Криптосессия разрушена (отправка). Тайм-аут отправки ({(timeout == 0 ? "default" : timeout.ToString("D"))} мс) по зашифрованному каналу. Соединение будет закрыто.");
@@ -258,6 +257,7 @@ namespace BaseAdapterTransport.Core.Transport.Impl
 
 						key = md5Hash.ComputeHash(load);
 						iv = md5Hash.ComputeHash(load_v);
+						aes?.Dispose();
 						aes = Aes.Create();
 						aes.Key = key;
 						aes.IV = iv;
@@ -547,6 +547,7 @@ namespace BaseAdapterTransport.Core.Transport.Impl
 			{
 				if(transport != null)
 					transport.Dispose();
+				aes?.Dispose();
 			}
 			catch(Exception ex)
 			{

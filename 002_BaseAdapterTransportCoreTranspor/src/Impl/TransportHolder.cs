@@ -315,9 +315,9 @@ namespace BaseAdapterTransport.Core.Transport.Impl {
             nestedTransportReadWriteLock.EnterWriteLock();
             {
 
-              // Checked again under the write lock, because another tick or Open may have changed
-              // the flag while this tick waited.
-              if ( closedByTimeout ) {
+              // Checked again under the write lock, because another tick, Open or a read or write
+              // may have changed the flag or the activity time while this tick waited.
+              if ( closedByTimeout || TicksInterval.GetRemainderInterval( lastActivityTicks, inactivityTimeout ) > 0 ) {
                 return;
               }
 
