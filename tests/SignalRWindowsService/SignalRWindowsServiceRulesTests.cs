@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Threading;
 using Core.Managment;
 using Engine.Managment;
@@ -74,6 +75,30 @@ namespace Tests.SignalRWindowsService
             var open = new GeoDeviceTrackInfoRes { TimeSpanType = TimeSpanTypeEnum.Range };
             Utilities.FormTimeFromAndToParameters(open);
             Assert.Equal(TimeSpan.FromDays(1), open.TimeTill - open.TimeFrom);
+        }
+
+        [Fact]
+        public void CalcFromAndToDatesKeepsConcurrentRequestsApart()
+        {
+            // Two track requests on two hub threads, each for its own range.
+            var first = new DateTime(2024, 5, 1, 10, 0, 0);
+            var second = new DateTime(2024, 6, 1, 10, 0, 0);
+            var mixed = 0;
+            var start = new Barrier(2);
+            var threads = new[] { first, second }.Select(from => new Thread(() =>
+            {
+                start.SignalAndWait();
+                for (var i = 0; i < 1000000; i++)
+                {
+                    var range = new GeoDeviceTrackInfoRes { TimeSpanType = TimeSpanTypeEnum.Range, TimeFrom = from, TimeTill = from.AddHours(2) };
+                    Utilities.FormTimeFromAndToParameters(range);
+                    if (range.TimeFrom != from || range.TimeTill != from.AddHours(2))
+                        Interlocked.Increment(ref mixed);
+                }
+            })).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
+            Assert.Equal(0, mixed);
         }
 
         [Fact]

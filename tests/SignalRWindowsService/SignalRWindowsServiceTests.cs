@@ -206,12 +206,13 @@ namespace Tests.SignalRWindowsService
             Assert.Equal("Охрана", readGroup.Description);
             Assert.Equal(new[] { Guid.Parse(Partition) }, readGroup.AllowPartitions);
 
-            var user = hub.Invoke<ApiAddCommandResult>("AddUser", "", token, sysGroup.ObjectGuid, new UserInfo { Description = "Иванов", Number = 7, Login = "ivanov", WebPassword = "pw" }).Result;
+            var user = hub.Invoke<ApiAddCommandResult>("AddUser", "", token, sysGroup.ObjectGuid, new UserInfo { Description = "Иванов", Number = 7, Login = "ivanov", Password = "1234", WebPassword = "pw" }).Result;
             Assert.Equal(CommandResultEnum.Success, user.Result);
             var readUser = hub.Invoke<List<UserInfo>>("GetSysUsers", "", sysGroup.ObjectGuid).Result.Single();
             Assert.Equal(user.ObjectGuid, readUser.ObjectGuid);
             Assert.Equal("ivanov", readUser.Login);
             Assert.Equal("*******", readUser.WebPassword);
+            Assert.Equal("*******", readUser.Password);
 
             Assert.Equal(CommandResultEnum.Success, hub.Invoke<ApiBaseCommandResult>("UpdateUser", "", token, user.ObjectGuid, new UserInfo { ObjectGuid = user.ObjectGuid, Description = "Петров", Number = 7, Login = "petrov" }).Result.Result);
             Assert.Equal("petrov", hub.Invoke<List<UserInfo>>("GetSysUsers", "", sysGroup.ObjectGuid).Result.Single().Login);

@@ -35,9 +35,9 @@ namespace SignalRWindowsService.AnalogValues
                     return a * volt + b;
                 }
             }
-            // Readings 0 and 1, below the table, match no segment, so they give 0, the same value a
-            // real reading of 29 gives.
-            return 0;
+            // Readings 0 and 1, below the table, match no segment, so they give the table's lowest
+            // value, -40.
+            return A[0][1];
         }
 
         /// <summary>

@@ -202,20 +202,21 @@ namespace SignalRWindowsService.AnalogValues {
         }
 
         /// <summary>
-        /// The guid queue and the state queue are each snapshotted and then cleared before the rows
-        /// change. Sensor info is applied before state vectors, and Actuality is recomputed after
+        /// The guid queue and the state queue are each snapshotted and then cleared of the
+        /// snapshotted entries before the rows change; entries queued meanwhile stay for the next
+        /// cycle. Sensor info is applied before state vectors, and Actuality is recomputed after
         /// both, so it uses the fresh TimePoint. The union sends each changed object at most once
         /// per cycle.
         /// </summary>
         private async Task OnAnalogValuesMonitor() {
             while (!disposed && !cancellationTokenSource.IsCancellationRequested) {
                 try {
-                    var needUpdateGuids = GetNeedUpdateGuids();
-                    NeedUpdateStatesGuidsClear();
+                    var needUpdateGuids = GetNeedUpdateGuids(out var nodeEditing);
+                    NeedUpdateStatesGuidsClear(needUpdateGuids.Count);
                     UpdateSensorInfo(needUpdateGuids);
 
                     var needUpdateStates = GetNeedUpdateStates();
-                    NeedUpdateStatesClear();
+                    NeedUpdateStatesClear(needUpdateStates);
                     UpdateStates(needUpdateStates.Values);
 
                     UpdateActuality();
@@ -254,10 +255,10 @@ namespace SignalRWindowsService.AnalogValues {
                                 needUpdateGuidsFiltered.Contains(m.ObjectGuid)
                                 );
                         var analogValuesInfosFiltered = filteredDataAVI.ConvertAnalogValuesDataToAnalogValsInfo();
-                        // Infos are sent only after a node edit. The flag is cleared only when
-                        // there were info subscribers and infos to send, so otherwise it carries
-                        // over to a later cycle.
-                        if (isNodeEditing
+                        // Infos are sent only after a node edit. The flag is taken with the guid
+                        // snapshot and given back unless there were info subscribers and infos to
+                        // send, so otherwise it carries over to a later cycle.
+                        if (nodeEditing
                             && connectionIdsAVI.Any() && analogValuesInfosFiltered.Any()) {
                             foreach (var conId in connectionIdsAVI) {
                                 if (CommonStorage.GetConIdAllowedObjectGuidsListKeys().Contains(conId)
@@ -271,15 +272,17 @@ namespace SignalRWindowsService.AnalogValues {
                                 }
                             }
 
-                            isNodeEditing = false;
+                            nodeEditing = false;
                         }
 
+                    }
+                    if (nodeEditing) {
+                        isNodeEditing = true;
                     }
 
                 }
                 catch (Exception ex) {
                     log.Error(ex);
-                    cancellationTokenSource.Cancel();
                 }
                 finally {
                     if (!cancellationTokenSource.IsCancellationRequested) {
@@ -293,15 +296,21 @@ namespace SignalRWindowsService.AnalogValues {
             }
         }
 
-        private void NeedUpdateStatesClear() {
+        private void NeedUpdateStatesClear(System.Collections.Generic.IDictionary<Guid, BaseStateVector> taken) {
             lock (statesListLock) {
-                needUpdateStates.Clear();
+                // A vector queued after the snapshot replaces the taken one and stays.
+                foreach (var item in taken) {
+                    if (needUpdateStates.TryGetValue(item.Key, out var state) && state == item.Value) {
+                        needUpdateStates.Remove(item.Key);
+                    }
+                }
             }
         }
 
-        private void NeedUpdateStatesGuidsClear() {
+        private void NeedUpdateStatesGuidsClear(int taken) {
             lock (statesGuidsListLock) {
-                needUpdateGuids.Clear();
+                // Guids are only appended, so the snapshot is the head of the queue.
+                needUpdateGuids.RemoveRange(0, taken);
             }
         }
 
@@ -320,12 +329,12 @@ namespace SignalRWindowsService.AnalogValues {
             analogValuesList = LoadStates(null);
 
             cancellationTokenSource = new CancellationTokenSource();
-            // StartNew with an async lambda yields a Task<Task>. The stored outer task completes
-            // at the loop's first await, not when the loop ends.
+            // StartNew with an async lambda yields a Task<Task>. The stored task is the unwrapped
+            // one, which completes when the loop ends.
             analogValuesMonitorTask = Task.Factory.StartNew(
                 async () => await OnAnalogValuesMonitor(),
                 cancellationTokenSource.Token
-            );
+            ).Unwrap();
         }
 
         private void Stop() {
@@ -335,7 +344,7 @@ namespace SignalRWindowsService.AnalogValues {
 
             cancellationTokenSource.Cancel();
             // This waits at most two poll intervals, which is 2000 ms at the default.
-            analogValuesMonitorTask.Wait(PollInterval * 2);
+            Task.WaitAny(new[] { analogValuesMonitorTask }, PollInterval * 2);
         }
 
         /// <summary>
@@ -692,8 +701,10 @@ namespace SignalRWindowsService.AnalogValues {
             }
         }
 
-        private System.Collections.Generic.List<Guid> GetNeedUpdateGuids() {
+        private System.Collections.Generic.List<Guid> GetNeedUpdateGuids(out bool nodeEditing) {
             lock (statesGuidsListLock) {
+                nodeEditing = isNodeEditing;
+                isNodeEditing = false;
                 return new System.Collections.Generic.List<Guid>(needUpdateGuids);
             }
         }
@@ -705,7 +716,7 @@ namespace SignalRWindowsService.AnalogValues {
                 }
                 catch (Exception e) {
                     log.Debug("DevicesStatesControl: Ошибка UpdateActuality", e);
-                    // The rethrow reaches the loop's catch, which stops monitoring.
+                    // The rethrow reaches the loop's catch, which logs it; the next cycle runs.
                     throw new Exception("Ошибка UpdateActuality", e);
                 }
             }
@@ -848,8 +859,9 @@ namespace SignalRWindowsService.AnalogValues {
                 dm = null;
             }
 
-            // Task.Dispose throws InvalidOperationException if the task has not completed.
-            analogValuesMonitorTask?.Dispose();
+            // Task.Dispose throws InvalidOperationException if the task has not completed;
+            // SafeDispose logs it.
+            analogValuesMonitorTask.SafeDispose();
             analogValuesMonitorTask = null;
             cancellationTokenSource?.Dispose();
             cancellationTokenSource = null;

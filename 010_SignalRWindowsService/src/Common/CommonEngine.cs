@@ -330,7 +330,7 @@ namespace SignalRWindowsService.Common
             });
 
 
-            var segmentState = ListenerManager.GetSegmentState(guid);
+            var segmentState = ListenerManager.GetSegmentState(guid) ?? state;
             var segmentConStateInfo = new SegmentConnectionStateInfo()
             {
                 ObjectGuid = guid,
@@ -377,7 +377,7 @@ namespace SignalRWindowsService.Common
             if (!sysConStateInfo.ServerConnectionState)
                 AreAllConnectionsNormal = false;
 
-            if (state.ConnectionError || state.HardwareServerError || !state.IsStarted || !AreAllConnectionsNormal)
+            if (state == null || state.ConnectionError || state.HardwareServerError || !state.IsStarted || !AreAllConnectionsNormal)
             {
                 sysConStateInfo.AreAllConnectionsNormal = false;
             }
@@ -518,7 +518,7 @@ namespace SignalRWindowsService.Common
             cancelTokenSource = new CancellationTokenSource();
             // The token also prevents the monitor from being scheduled if cancellation comes
             // before it starts.
-            commonMonitorTask = Task.Factory.StartNew(async () => { await OnCommonMonitor(); }, cancelTokenSource.Token);
+            commonMonitorTask = Task.Factory.StartNew(async () => { await OnCommonMonitor(); }, cancelTokenSource.Token).Unwrap();
         }
 
         /// <summary>
@@ -532,7 +532,7 @@ namespace SignalRWindowsService.Common
             cancelTokenSource.Cancel();
             // Waits at most two poll intervals (2000 ms at the default) for the loop to see the
             // cancel, then returns whether or not it has finished.
-            commonMonitorTask.Wait(PollInterval * 2);
+            Task.WaitAny(new[] { commonMonitorTask }, PollInterval * 2);
         }
 
         #endregion

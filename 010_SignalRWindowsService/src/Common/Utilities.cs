@@ -27,11 +27,13 @@ namespace SignalRWindowsService.Common
         /// <summary>
         /// С какого времени считывать данные
         /// </summary>
+        [ThreadStatic]
         private static DateTime dateTimeFrom;
 
         /// <summary>
         /// По какое время считывать данные
         /// </summary>
+        [ThreadStatic]
         private static DateTime dateTimeTo;
 
         private static readonly ILog log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod()?.DeclaringType);
@@ -211,7 +213,10 @@ namespace SignalRWindowsService.Common
                     log.Error(ex);
                 }
 
-                objectInfos.Add(objectInfo);
+                if (objectInfo != null)
+                {
+                    objectInfos.Add(objectInfo);
+                }
             }
 
             return objectInfos;
@@ -757,7 +762,7 @@ namespace SignalRWindowsService.Common
                     apiUser.Number = user.Number;
                     apiUser.Login = user.Login;
                     apiUser.PasswordType = user.PasswordType;
-                    apiUser.Password = user.Password;
+                    apiUser.Password = !string.IsNullOrEmpty(user.Password) ? "*******" : string.Empty;
                     apiUser.WebPassword = webPassword;
                     apiUser.AccessAreasList = accessAreas;
                     apiUser.AllowDevices = accessDevices;

@@ -207,9 +207,8 @@ namespace SignalRWindowsService.EventPanel
             }
             catch (Exception e)
             {
-                // Localization failures here are swallowed without logging and the description
-                // stays empty.
-                var exceptionText = e.Message;
+                // Localization failures here are logged and the description stays empty.
+                log.Error("Ошибка локализации описания события " + newEvent.EventDescriptionKey, e);
             }
 
             // Internal events carry no device, user or address data, so those fields get -1,

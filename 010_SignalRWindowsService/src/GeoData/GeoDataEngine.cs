@@ -178,7 +178,7 @@ namespace SignalRWindowsService.GeoData
 
             geoDataMonitorTask = Task.Factory.StartNew(
                 async () => { await OnGeoDataMonitor(); },
-                cancelTokenSource.Token);
+                cancelTokenSource.Token).Unwrap();
         }
 
         private void StopMonitoring()
@@ -186,7 +186,10 @@ namespace SignalRWindowsService.GeoData
             cancelTokenSource?.Cancel();
 
             // Waits at most two poll intervals, which is 2000 ms at the default.
-            geoDataMonitorTask?.Wait(PollInterval * 2);
+            if (geoDataMonitorTask != null)
+            {
+                Task.WaitAny(new[] { geoDataMonitorTask }, PollInterval * 2);
+            }
         }
 
         private void StopClients()
@@ -261,7 +264,7 @@ namespace SignalRWindowsService.GeoData
         /// <summary>
         /// Polls for new events every PollInterval. Each connection subscribed to event info gets
         /// only the events whose partition or sensor GUID is in its allowed list. Any exception is
-        /// logged and cancels the token, so the loop never resumes after a failure.
+        /// logged, and the loop goes on with the next poll.
         /// </summary>
         private async Task OnGeoDataMonitor()
         {
@@ -309,7 +312,6 @@ namespace SignalRWindowsService.GeoData
                     catch (Exception exc)
                     {
                         log.Error(exc);
-                        cancelTokenSource.Cancel();
                     }
                 }
                 finally
@@ -353,6 +355,13 @@ namespace SignalRWindowsService.GeoData
             if (dm != null)
             {
                 ((IArmDataModel)dm).NodesEdit -= dm_NodesEdit;
+            }
+
+            foreach (var sweeperType in new[] { SweeperType.TrackerMode, SweeperType.TrackerVisibilityCondition, SweeperType.TrackerGNSS,
+                SweeperType.TrackerBroadcastMode, SweeperType.TrackerSignaling, SweeperType.TrackerServiceModes })
+            {
+                ApplicationManager.Instance.GetManagmentSweeper(sweeperType).ChangeManagmentItemCondition
+                    -= objectClientSweeper_ChangeManagmentItemCondition;
             }
 
             StopClients();

@@ -116,8 +116,8 @@ namespace SignalRWindowsService.Hubs
             bool result = false;
             if (CommonStorage.GetConIdAllowedEventsListKeys().Contains(connectionId))
             {
-                // CommandExecutorChannel is not null-checked here, unlike in ExecuteCommands.
-                result = Engine.ApplicationManager.Instance?.AppExchangeClientWatcher?.CommandExecutorChannel.ExecuteMacro(macroGuid) ?? false;
+                // CommandExecutorChannel is null-checked here, as in ExecuteCommands.
+                result = Engine.ApplicationManager.Instance?.AppExchangeClientWatcher?.CommandExecutorChannel?.ExecuteMacro(macroGuid) ?? false;
             }
 
             Task.Factory.StartNew(() =>
