@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using Core.Configuration;
 using DbComparer.ScriptExecutor;
 using FirebirdSql.Data.FirebirdClient;
@@ -410,6 +411,31 @@ namespace Tests.SignalRWindowsService
             toService.WriteLine($"node ParentGuid={Receiver} Xml=\"<StreletcProChildTreeNode Kind='Радиоустройство' Guid='{NewSensor}' Number='2' TableID='2' PartitionNumber='1' />\"");
             Assert.True(states.TryTake(out var pushed, wait));
             Assert.Equal(Guid.Parse(NewSensor), pushed.Single().ObjectGuid);
+        }
+
+        [Fact]
+        public void FirstSensorNodeAppearsInAnEmptyAnalogTable()
+        {
+            // The service again, on the project without its sensor.
+            service.Dispose();
+            CommonEngine.ResetInstance();
+            using (var connection = new FbConnection(connectionString))
+            {
+                connection.Open();
+                Execute(connection, "update INT_CONFIGURATION_ELEMENT set DATA = @p where NAME = 'project'", Regex.Replace(Project, "<StreletcProChildTreeNode [^>]*/>", ""));
+            }
+            service = global::SignalRWindowsService.Startup.Start();
+            var accept = alarmServer.AcceptTcpClientAsync();
+            Assert.True(accept.Wait(wait));
+            using (var link = accept.Result)
+            {
+                var states = new BlockingCollection<AnalogValuesState[]>();
+                Connect("AnalogValuesHub", "secret", "broadcastanalogvaluesstates", proxy => proxy.On<AnalogValuesState[]>("broadcastAnalogValuesStates", states.Add));
+
+                new StreamWriter(link.GetStream()) { AutoFlush = true }.WriteLine($"node ParentGuid={Receiver} Xml=\"<StreletcProChildTreeNode Kind='Радиоустройство' Guid='{NewSensor}' Number='2' TableID='2' PartitionNumber='1' />\"");
+                Assert.True(states.TryTake(out var pushed, wait));
+                Assert.Equal(Guid.Parse(NewSensor), pushed.Single().ObjectGuid);
+            }
         }
 
         private (HubConnection, IHubProxy) Connect(string hubName, string password, string events, Action<IHubProxy> subscribe = null)

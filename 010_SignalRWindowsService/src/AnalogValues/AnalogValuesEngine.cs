@@ -741,9 +741,8 @@ namespace SignalRWindowsService.AnalogValues {
         }
 
         private void UpdateSensorInfo(System.Collections.Generic.ICollection<Guid> guids) {
-            // When the table is empty, queued guids are dropped, because the loop has already
-            // cleared the queue.
-            if (guids == null || !guids.Any() || analogValuesList.Count < 1) { return; }
+            // An empty table takes new rows too, like a filled one.
+            if (guids == null || !guids.Any()) { return; }
             foreach (var guid in guids) {
                 var row = analogValuesList.FirstOrDefault(r => r.ObjectGuid == guid);
                 if (row == null) {
@@ -793,7 +792,7 @@ namespace SignalRWindowsService.AnalogValues {
         }
 
         private void UpdateStates(System.Collections.Generic.ICollection<BaseStateVector> states) {
-            if (states == null || !states.Any() || analogValuesList.Count < 1) { return; }
+            if (states == null || !states.Any()) { return; }
             foreach (var state in states) {
                 if (state != null) {
                     var value = analogValuesList.FirstOrDefault(r => r.ObjectGuid == state.NodeGuid);
